@@ -391,11 +391,11 @@ namespace FireBird_Config_Tool
                 getStickData = false;
                 System.Threading.Thread.Sleep(32);
 
-                fireBirdConfigs.lxThreshold = useLxThreshold;
-                fireBirdConfigs.lyThreshold = useLyThreshold;
+                fireBirdConfigs.lx_threshold = useLxThreshold;
+                fireBirdConfigs.ly_threshold = useLyThreshold;
 
-                fireBirdConfigs.lStantingDistances = useLsStartingDistances;
-                fireBirdConfigs.lStantingDistances2 = startingDistances;
+                fireBirdConfigs.l_stanting_distances = useLsStartingDistances;
+                fireBirdConfigs.l_stanting_distances_2 = startingDistances;
 
                 fireBirdConfigs.UpdateLxThreshold();
                 fireBirdConfigs.UpdateLyThreshold();
@@ -403,7 +403,7 @@ namespace FireBird_Config_Tool
                 fireBirdConfigs.UpdateLsStantingDistances();
                 // The 32-sector distances are sent only when firmwareVersion is at least 263.
                 // Older firmware gets just the four diagonal values.
-                if (fireBirdConfigs.firmwareVersion >= (uint)263)
+                if (fireBirdConfigs.firmware_version >= (uint)263)
                 {
                     fireBirdConfigs.UpdateLsStantingDistances2();
                 }
@@ -421,8 +421,8 @@ namespace FireBird_Config_Tool
                 this.Invoke(new Action(() =>
                 {
                     button1.Enabled = true;
-                    button2.Enabled = fireBirdConfigs.lxThreshold[0] == 65535 ? false : true;
-                    button3.Enabled = fireBirdConfigs.rxThreshold[0] == 65535 ? false : true;
+                    button2.Enabled = fireBirdConfigs.lx_threshold[0] == 65535 ? false : true;
+                    button3.Enabled = fireBirdConfigs.rx_threshold[0] == 65535 ? false : true;
                     button4.Enabled = true;
                     button15.Enabled = false;
                 }));
@@ -765,11 +765,11 @@ namespace FireBird_Config_Tool
                 getStickData = false;
                 System.Threading.Thread.Sleep(32);
 
-                fireBirdConfigs.rxThreshold = useRxThreshold;
-                fireBirdConfigs.ryThreshold = useRyThreshold;
+                fireBirdConfigs.rx_threshold = useRxThreshold;
+                fireBirdConfigs.ry_threshold = useRyThreshold;
 
-                fireBirdConfigs.rStantingDistances = useRsStartingDistances;
-                fireBirdConfigs.rStantingDistances2 = startingDistances;
+                fireBirdConfigs.r_stanting_distances = useRsStartingDistances;
+                fireBirdConfigs.r_stanting_distances_2 = startingDistances;
 
                 fireBirdConfigs.UpdateRxThreshold();
                 fireBirdConfigs.UpdateRyThreshold();
@@ -777,7 +777,7 @@ namespace FireBird_Config_Tool
                 fireBirdConfigs.UpdateRsStantingDistances();
                 // As for the left stick, the 32-sector distances are sent only from
                 // firmwareVersion 263 upward.
-                if (fireBirdConfigs.firmwareVersion >= (uint)263)
+                if (fireBirdConfigs.firmware_version >= (uint)263)
                 {
                     fireBirdConfigs.UpdateRsStantingDistances2();
                 }
@@ -792,8 +792,8 @@ namespace FireBird_Config_Tool
                 this.Invoke(new Action(() =>
                 {
                     button1.Enabled = true;
-                    button2.Enabled = fireBirdConfigs.lxThreshold[0] == 65535 ? false : true;
-                    button3.Enabled = fireBirdConfigs.rxThreshold[0] == 65535 ? false : true;
+                    button2.Enabled = fireBirdConfigs.lx_threshold[0] == 65535 ? false : true;
+                    button3.Enabled = fireBirdConfigs.rx_threshold[0] == 65535 ? false : true;
                     button4.Enabled = true;
                     button17.Enabled = false;
                 }));
@@ -852,7 +852,7 @@ namespace FireBird_Config_Tool
                 uint overSamples = 128;
                 // All eight corrections are cleared and written before measuring, so no earlier
                 // correction is left on the device during the run.
-                for (int i = 0; i < 8; i++) fireBirdConfigs.lAngleCorrections[i] = 0.0f;
+                for (int i = 0; i < 8; i++) fireBirdConfigs.l_angle_corrections[i] = 0.0f;
                 getStickData = false;
                 System.Threading.Thread.Sleep(32);
                 fireBirdConfigs.UpdateLsAngleCorrections();
@@ -968,7 +968,7 @@ namespace FireBird_Config_Tool
                     fianal = i * 45 - angleList[i];
                     if (fianal > 180) fianal -= 360;
                     if (fianal < -180) fianal += 360;
-                    fireBirdConfigs.lAngleCorrections[i] = (float)fianal;
+                    fireBirdConfigs.l_angle_corrections[i] = (float)fianal;
                     // The flag is cleared around the write and the control refresh, as at the
                     // start of the run.
                     getStickData = false;
@@ -990,8 +990,8 @@ namespace FireBird_Config_Tool
                 this.Invoke(new Action(() =>
                 {
                     button1.Enabled = true;
-                    button2.Enabled = fireBirdConfigs.lxThreshold[0] == 65535 ? false : true;
-                    button3.Enabled = fireBirdConfigs.rxThreshold[0] == 65535 ? false : true;
+                    button2.Enabled = fireBirdConfigs.lx_threshold[0] == 65535 ? false : true;
+                    button3.Enabled = fireBirdConfigs.rx_threshold[0] == 65535 ? false : true;
                     button4.Enabled = true;
                     button16.Enabled = false;
                 }));
@@ -1008,7 +1008,7 @@ namespace FireBird_Config_Tool
         {
             if (!getStickData) return;
             getStickData = false;
-            fireBirdConfigs.lAngleCorrections[0] = (float)(float)((NumericUpDown)sender).Value;
+            fireBirdConfigs.l_angle_corrections[0] = (float)(float)((NumericUpDown)sender).Value;
             System.Threading.Thread.Sleep(32);
             fireBirdConfigs.UpdateLsAngleCorrections();
             getStickData = true;
@@ -1018,7 +1018,7 @@ namespace FireBird_Config_Tool
         {
             if (!getStickData) return;
             getStickData = false;
-            fireBirdConfigs.lAngleCorrections[1] = (float)(float)((NumericUpDown)sender).Value;
+            fireBirdConfigs.l_angle_corrections[1] = (float)(float)((NumericUpDown)sender).Value;
             System.Threading.Thread.Sleep(32);
             fireBirdConfigs.UpdateLsAngleCorrections();
             getStickData = true;
@@ -1028,7 +1028,7 @@ namespace FireBird_Config_Tool
         {
             if (!getStickData) return;
             getStickData = false;
-            fireBirdConfigs.lAngleCorrections[2] = (float)(float)((NumericUpDown)sender).Value;
+            fireBirdConfigs.l_angle_corrections[2] = (float)(float)((NumericUpDown)sender).Value;
             System.Threading.Thread.Sleep(32);
             fireBirdConfigs.UpdateLsAngleCorrections();
             getStickData = true;
@@ -1038,7 +1038,7 @@ namespace FireBird_Config_Tool
         {
             if (!getStickData) return;
             getStickData = false;
-            fireBirdConfigs.lAngleCorrections[3] = (float)(float)((NumericUpDown)sender).Value;
+            fireBirdConfigs.l_angle_corrections[3] = (float)(float)((NumericUpDown)sender).Value;
             System.Threading.Thread.Sleep(32);
             fireBirdConfigs.UpdateLsAngleCorrections();
             getStickData = true;
@@ -1048,7 +1048,7 @@ namespace FireBird_Config_Tool
         {
             if (!getStickData) return;
             getStickData = false;
-            fireBirdConfigs.lAngleCorrections[4] = (float)(float)((NumericUpDown)sender).Value;
+            fireBirdConfigs.l_angle_corrections[4] = (float)(float)((NumericUpDown)sender).Value;
             System.Threading.Thread.Sleep(32);
             fireBirdConfigs.UpdateLsAngleCorrections();
             getStickData = true;
@@ -1058,7 +1058,7 @@ namespace FireBird_Config_Tool
         {
             if (!getStickData) return;
             getStickData = false;
-            fireBirdConfigs.lAngleCorrections[5] = (float)(float)((NumericUpDown)sender).Value;
+            fireBirdConfigs.l_angle_corrections[5] = (float)(float)((NumericUpDown)sender).Value;
             System.Threading.Thread.Sleep(32);
             fireBirdConfigs.UpdateLsAngleCorrections();
             getStickData = true;
@@ -1068,7 +1068,7 @@ namespace FireBird_Config_Tool
         {
             if (!getStickData) return;
             getStickData = false;
-            fireBirdConfigs.lAngleCorrections[6] = (float)(float)((NumericUpDown)sender).Value;
+            fireBirdConfigs.l_angle_corrections[6] = (float)(float)((NumericUpDown)sender).Value;
             System.Threading.Thread.Sleep(32);
             fireBirdConfigs.UpdateLsAngleCorrections();
             getStickData = true;
@@ -1078,7 +1078,7 @@ namespace FireBird_Config_Tool
         {
             if (!getStickData) return;
             getStickData = false;
-            fireBirdConfigs.lAngleCorrections[7] = (float)(float)((NumericUpDown)sender).Value;
+            fireBirdConfigs.l_angle_corrections[7] = (float)(float)((NumericUpDown)sender).Value;
             System.Threading.Thread.Sleep(32);
             fireBirdConfigs.UpdateLsAngleCorrections();
             getStickData = true;
@@ -1092,7 +1092,7 @@ namespace FireBird_Config_Tool
         {
             if (!getStickData) return;
             getStickData = false;
-            fireBirdConfigs.rAngleCorrections[0] = (float)(float)((NumericUpDown)sender).Value;
+            fireBirdConfigs.r_angle_corrections[0] = (float)(float)((NumericUpDown)sender).Value;
             System.Threading.Thread.Sleep(32);
             fireBirdConfigs.UpdateRsAngleCorrections();
             getStickData = true;
@@ -1102,7 +1102,7 @@ namespace FireBird_Config_Tool
         {
             if (!getStickData) return;
             getStickData = false;
-            fireBirdConfigs.rAngleCorrections[1] = (float)(float)((NumericUpDown)sender).Value;
+            fireBirdConfigs.r_angle_corrections[1] = (float)(float)((NumericUpDown)sender).Value;
             System.Threading.Thread.Sleep(32);
             fireBirdConfigs.UpdateRsAngleCorrections();
             getStickData = true;
@@ -1111,7 +1111,7 @@ namespace FireBird_Config_Tool
         {
             if (!getStickData) return;
             getStickData = false;
-            fireBirdConfigs.rAngleCorrections[2] = (float)(float)((NumericUpDown)sender).Value;
+            fireBirdConfigs.r_angle_corrections[2] = (float)(float)((NumericUpDown)sender).Value;
             System.Threading.Thread.Sleep(32);
             fireBirdConfigs.UpdateRsAngleCorrections();
             getStickData = true;
@@ -1120,7 +1120,7 @@ namespace FireBird_Config_Tool
         {
             if (!getStickData) return;
             getStickData = false;
-            fireBirdConfigs.rAngleCorrections[3] = (float)(float)((NumericUpDown)sender).Value;
+            fireBirdConfigs.r_angle_corrections[3] = (float)(float)((NumericUpDown)sender).Value;
             System.Threading.Thread.Sleep(32);
             fireBirdConfigs.UpdateRsAngleCorrections();
             getStickData = true;
@@ -1129,7 +1129,7 @@ namespace FireBird_Config_Tool
         {
             if (!getStickData) return;
             getStickData = false;
-            fireBirdConfigs.rAngleCorrections[4] = (float)(float)((NumericUpDown)sender).Value;
+            fireBirdConfigs.r_angle_corrections[4] = (float)(float)((NumericUpDown)sender).Value;
             System.Threading.Thread.Sleep(32);
             fireBirdConfigs.UpdateRsAngleCorrections();
             getStickData = true;
@@ -1138,7 +1138,7 @@ namespace FireBird_Config_Tool
         {
             if (!getStickData) return;
             getStickData = false;
-            fireBirdConfigs.rAngleCorrections[5] = (float)(float)((NumericUpDown)sender).Value;
+            fireBirdConfigs.r_angle_corrections[5] = (float)(float)((NumericUpDown)sender).Value;
             System.Threading.Thread.Sleep(32);
             fireBirdConfigs.UpdateRsAngleCorrections();
             getStickData = true;
@@ -1147,7 +1147,7 @@ namespace FireBird_Config_Tool
         {
             if (!getStickData) return;
             getStickData = false;
-            fireBirdConfigs.rAngleCorrections[6] = (float)(float)((NumericUpDown)sender).Value;
+            fireBirdConfigs.r_angle_corrections[6] = (float)(float)((NumericUpDown)sender).Value;
             System.Threading.Thread.Sleep(32);
             fireBirdConfigs.UpdateRsAngleCorrections();
             getStickData = true;
@@ -1156,7 +1156,7 @@ namespace FireBird_Config_Tool
         {
             if (!getStickData) return;
             getStickData = false;
-            fireBirdConfigs.rAngleCorrections[7] = (float)(float)((NumericUpDown)sender).Value;
+            fireBirdConfigs.r_angle_corrections[7] = (float)(float)((NumericUpDown)sender).Value;
             System.Threading.Thread.Sleep(32);
             fireBirdConfigs.UpdateRsAngleCorrections();
             getStickData = true;

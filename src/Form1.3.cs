@@ -22,9 +22,9 @@ namespace FireBird_Config_Tool
             colorDialog1.Color = ((Button)sender).BackColor;
             colorDialog1.ShowDialog();
             ((Button)sender).BackColor = colorDialog1.Color;
-            fireBirdConfigs.switchControllerColor[0] = colorDialog1.Color.R;
-            fireBirdConfigs.switchControllerColor[1] = colorDialog1.Color.G;
-            fireBirdConfigs.switchControllerColor[2] = colorDialog1.Color.B;
+            fireBirdConfigs.switch_controller_color[0] = colorDialog1.Color.R;
+            fireBirdConfigs.switch_controller_color[1] = colorDialog1.Color.G;
+            fireBirdConfigs.switch_controller_color[2] = colorDialog1.Color.B;
             // Clearing getStickData and waiting 32 ms gives code that checks the flag time to
             // pause before the write. The flag is set again only after the update call returns.
             // Every handler below follows the same order.
@@ -46,9 +46,9 @@ namespace FireBird_Config_Tool
             colorDialog1.Color = ((Button)sender).BackColor;
             colorDialog1.ShowDialog();
             ((Button)sender).BackColor = colorDialog1.Color;
-            fireBirdConfigs.switchButtonColor[0] = colorDialog1.Color.R;
-            fireBirdConfigs.switchButtonColor[1] = colorDialog1.Color.G;
-            fireBirdConfigs.switchButtonColor[2] = colorDialog1.Color.B;
+            fireBirdConfigs.switch_button_color[0] = colorDialog1.Color.R;
+            fireBirdConfigs.switch_button_color[1] = colorDialog1.Color.G;
+            fireBirdConfigs.switch_button_color[2] = colorDialog1.Color.B;
             getStickData = false;
             Thread.Sleep(32);
             fireBirdConfigs.UpdateSwProButtonColor();
@@ -65,9 +65,9 @@ namespace FireBird_Config_Tool
             colorDialog1.Color = ((Button)sender).BackColor;
             colorDialog1.ShowDialog();
             ((Button)sender).BackColor = colorDialog1.Color;
-            fireBirdConfigs.switchLGripColor[0] = colorDialog1.Color.R;
-            fireBirdConfigs.switchLGripColor[1] = colorDialog1.Color.G;
-            fireBirdConfigs.switchLGripColor[2] = colorDialog1.Color.B;
+            fireBirdConfigs.switch_l_grip_color[0] = colorDialog1.Color.R;
+            fireBirdConfigs.switch_l_grip_color[1] = colorDialog1.Color.G;
+            fireBirdConfigs.switch_l_grip_color[2] = colorDialog1.Color.B;
             getStickData = false;
             Thread.Sleep(32);
             fireBirdConfigs.UpdateSwProLGripColor();
@@ -84,9 +84,9 @@ namespace FireBird_Config_Tool
             colorDialog1.Color = ((Button)sender).BackColor;
             colorDialog1.ShowDialog();
             ((Button)sender).BackColor = colorDialog1.Color;
-            fireBirdConfigs.switchRGripColor[0] = colorDialog1.Color.R;
-            fireBirdConfigs.switchRGripColor[1] = colorDialog1.Color.G;
-            fireBirdConfigs.switchRGripColor[2] = colorDialog1.Color.B;
+            fireBirdConfigs.switch_r_grip_color[0] = colorDialog1.Color.R;
+            fireBirdConfigs.switch_r_grip_color[1] = colorDialog1.Color.G;
+            fireBirdConfigs.switch_r_grip_color[2] = colorDialog1.Color.B;
             getStickData = false;
             Thread.Sleep(32);
             fireBirdConfigs.UpdateSwProRGripColor();
@@ -102,7 +102,7 @@ namespace FireBird_Config_Tool
             }
             // SelectedIndex is sent as the mode value, so the list order must match the
             // controller's mode numbers. With no selection, -1 becomes 255 in the unchecked cast.
-            fireBirdConfigs.usbMode = (byte)((ComboBox)sender).SelectedIndex;
+            fireBirdConfigs.usb_mode = (byte)((ComboBox)sender).SelectedIndex;
             getStickData = false;
             Thread.Sleep(32);
             fireBirdConfigs.UpdateUsbMode();
@@ -144,7 +144,7 @@ namespace FireBird_Config_Tool
                 // directions already finished keep their new values and the rest stay at 0.
                 for (int i = 0; i < 8; i++)
                 {
-                    fireBirdConfigs.rAngleCorrections[i] = 0;
+                    fireBirdConfigs.r_angle_corrections[i] = 0;
                 }
                 getStickData = false;
                 Thread.Sleep(32);
@@ -208,12 +208,12 @@ namespace FireBird_Config_Tool
                             // The centre is taken as (2048, 2048). A sample counts only if the
                             // stick is at least 1792 from it, seven eighths of 2048, so the
                             // reading is near the rim.
-                            distance = (uint)FireBird_Config_Tool.Util.CalcDistance(2048, 2048, rsX, rsY);
+                            distance = (uint)Util.CalcDistance(2048, 2048, rsX, rsY);
                             if (distance < 1792)
                             {
                                 break;
                             }
-                            double angleNow = FireBird_Config_Tool.Util.CalcAngle(((int)rsX - 2048), ((int)rsY - 2048));
+                            double angleNow = Util.CalcAngle(((int)rsX - 2048), ((int)rsY - 2048));
                             // For 0 degrees, readings above 180 are moved below zero so the
                             // average is not pulled to 180. Samples of 359 and 1 become -1 and 1
                             // and average to 0.
@@ -311,10 +311,10 @@ namespace FireBird_Config_Tool
                     }
                     // Each direction is stored and sent as soon as it is accepted, so it survives
                     // a later cancel.
-                    fireBirdConfigs.rAngleCorrections[i] = (float)diff;
+                    fireBirdConfigs.r_angle_corrections[i] = (float)diff;
                     getStickData = false;
                     Thread.Sleep(32);
-                    Console.WriteLine(FireBird_Config_Tool.Util.CalcAngle(((int)rsX - 2048), ((int)rsY - 2048)));
+                    Console.WriteLine(Util.CalcAngle(((int)rsX - 2048), ((int)rsY - 2048)));
                     Console.WriteLine(diff);
                     fireBirdConfigs.UpdateRsAngleCorrections();
                     this.Invoke(new Action(() =>
@@ -335,8 +335,8 @@ namespace FireBird_Config_Tool
                     button1.Enabled = true;
                     // The stick calibration buttons come back only when the first threshold value
                     // is not 0xFFFF.
-                    button2.Enabled = fireBirdConfigs.lxThreshold[0] != 0xFFFF ? true : false;
-                    button3.Enabled = fireBirdConfigs.rxThreshold[0] != 0xFFFF ? true : false;
+                    button2.Enabled = fireBirdConfigs.lx_threshold[0] != 0xFFFF ? true : false;
+                    button3.Enabled = fireBirdConfigs.rx_threshold[0] != 0xFFFF ? true : false;
                     button4.Enabled = true;
                     button18.Enabled = false;
                 }));
@@ -369,7 +369,7 @@ namespace FireBird_Config_Tool
             }
             // The decimal-to-uint conversion drops any fraction and throws OverflowException for a
             // negative value, so the control's minimum must stay at 0 or above.
-            fireBirdConfigs.lSmoothing = (uint)((NumericUpDown)sender).Value;
+            fireBirdConfigs.l_smoothing = (uint)((NumericUpDown)sender).Value;
             getStickData = false;
             Thread.Sleep(32);
             fireBirdConfigs.UpdateLsSmoothing();
@@ -382,7 +382,7 @@ namespace FireBird_Config_Tool
             {
                 return;
             }
-            fireBirdConfigs.lDeadZone = (uint)((NumericUpDown)sender).Value;
+            fireBirdConfigs.l_deadzone[0] = (uint)((NumericUpDown)sender).Value;
             getStickData = false;
             Thread.Sleep(32);
             fireBirdConfigs.UpdateLsDeadZone();
@@ -395,7 +395,7 @@ namespace FireBird_Config_Tool
             {
                 return;
             }
-            fireBirdConfigs.rDeadZone = (uint)((NumericUpDown)sender).Value;
+            fireBirdConfigs.r_deadzone[0] = (uint)((NumericUpDown)sender).Value;
             getStickData = false;
             Thread.Sleep(32);
             fireBirdConfigs.UpdateRsDeadZone();
@@ -410,7 +410,7 @@ namespace FireBird_Config_Tool
             }
             // The byte conversion throws OverflowException outside 0 to 255, so the control's
             // range must stay inside it.
-            fireBirdConfigs.lxSensitivity = (byte)((NumericUpDown)sender).Value;
+            fireBirdConfigs.lx_sensitivity = (byte)((NumericUpDown)sender).Value;
             getStickData = false;
             Thread.Sleep(32);
             fireBirdConfigs.UpdateLxSensitivity();
@@ -423,7 +423,7 @@ namespace FireBird_Config_Tool
             {
                 return;
             }
-            fireBirdConfigs.lySensitivity = (byte)((NumericUpDown)sender).Value;
+            fireBirdConfigs.ly_sensitivity = (byte)((NumericUpDown)sender).Value;
             getStickData = false;
             Thread.Sleep(32);
             fireBirdConfigs.UpdateLySensitivity();
@@ -436,7 +436,7 @@ namespace FireBird_Config_Tool
             {
                 return;
             }
-            fireBirdConfigs.rxSensitivity = (byte)((NumericUpDown)sender).Value;
+            fireBirdConfigs.rx_sensitivity = (byte)((NumericUpDown)sender).Value;
             getStickData = false;
             Thread.Sleep(32);
             fireBirdConfigs.UpdateRxSensitivity();
@@ -449,7 +449,7 @@ namespace FireBird_Config_Tool
             {
                 return;
             }
-            fireBirdConfigs.rySensitivity = (byte)((NumericUpDown)sender).Value;
+            fireBirdConfigs.ry_sensitivity = (byte)((NumericUpDown)sender).Value;
             getStickData = false;
             Thread.Sleep(32);
             fireBirdConfigs.UpdateRySensitivity();
@@ -534,7 +534,7 @@ namespace FireBird_Config_Tool
             }
             // The keyMaps index does not follow control numbering. comboBox2-5 set 0-3, 16-19 set
             // 4-7, 6-9 set 8-11, 10-13 set 12-15, 15 sets 16 and 14 sets 17.
-            fireBirdConfigs.keyMaps[0] = (byte)ConvertKeyMapOutput(((ComboBox)sender).SelectedIndex);
+            fireBirdConfigs.button_remap[0] = (byte)ConvertKeyMapOutput(((ComboBox)sender).SelectedIndex);
             getStickData = false;
             Thread.Sleep(32);
             fireBirdConfigs.UpdateKeyMaps();
@@ -547,7 +547,7 @@ namespace FireBird_Config_Tool
             {
                 return;
             }
-            fireBirdConfigs.keyMaps[1] = (byte)ConvertKeyMapOutput(((ComboBox)sender).SelectedIndex);
+            fireBirdConfigs.button_remap[1] = (byte)ConvertKeyMapOutput(((ComboBox)sender).SelectedIndex);
             getStickData = false;
             Thread.Sleep(32);
             fireBirdConfigs.UpdateKeyMaps();
@@ -560,7 +560,7 @@ namespace FireBird_Config_Tool
             {
                 return;
             }
-            fireBirdConfigs.keyMaps[2] = (byte)ConvertKeyMapOutput(((ComboBox)sender).SelectedIndex);
+            fireBirdConfigs.button_remap[2] = (byte)ConvertKeyMapOutput(((ComboBox)sender).SelectedIndex);
             getStickData = false;
             Thread.Sleep(32);
             fireBirdConfigs.UpdateKeyMaps();
@@ -573,7 +573,7 @@ namespace FireBird_Config_Tool
             {
                 return;
             }
-            fireBirdConfigs.keyMaps[3] = (byte)ConvertKeyMapOutput(((ComboBox)sender).SelectedIndex);
+            fireBirdConfigs.button_remap[3] = (byte)ConvertKeyMapOutput(((ComboBox)sender).SelectedIndex);
             getStickData = false;
             Thread.Sleep(32);
             fireBirdConfigs.UpdateKeyMaps();
@@ -586,7 +586,7 @@ namespace FireBird_Config_Tool
             {
                 return;
             }
-            fireBirdConfigs.keyMaps[8] = (byte)ConvertKeyMapOutput(((ComboBox)sender).SelectedIndex);
+            fireBirdConfigs.button_remap[8] = (byte)ConvertKeyMapOutput(((ComboBox)sender).SelectedIndex);
             getStickData = false;
             Thread.Sleep(32);
             fireBirdConfigs.UpdateKeyMaps();
@@ -599,7 +599,7 @@ namespace FireBird_Config_Tool
             {
                 return;
             }
-            fireBirdConfigs.keyMaps[9] = (byte)ConvertKeyMapOutput(((ComboBox)sender).SelectedIndex);
+            fireBirdConfigs.button_remap[9] = (byte)ConvertKeyMapOutput(((ComboBox)sender).SelectedIndex);
             getStickData = false;
             Thread.Sleep(32);
             fireBirdConfigs.UpdateKeyMaps();
@@ -612,7 +612,7 @@ namespace FireBird_Config_Tool
             {
                 return;
             }
-            fireBirdConfigs.keyMaps[10] = (byte)ConvertKeyMapOutput(((ComboBox)sender).SelectedIndex);
+            fireBirdConfigs.button_remap[10] = (byte)ConvertKeyMapOutput(((ComboBox)sender).SelectedIndex);
             getStickData = false;
             Thread.Sleep(32);
             fireBirdConfigs.UpdateKeyMaps();
@@ -625,7 +625,7 @@ namespace FireBird_Config_Tool
             {
                 return;
             }
-            fireBirdConfigs.keyMaps[11] = (byte)ConvertKeyMapOutput(((ComboBox)sender).SelectedIndex);
+            fireBirdConfigs.button_remap[11] = (byte)ConvertKeyMapOutput(((ComboBox)sender).SelectedIndex);
             getStickData = false;
             Thread.Sleep(32);
             fireBirdConfigs.UpdateKeyMaps();
@@ -638,7 +638,7 @@ namespace FireBird_Config_Tool
             {
                 return;
             }
-            fireBirdConfigs.keyMaps[16] = (byte)ConvertKeyMapOutput(((ComboBox)sender).SelectedIndex);
+            fireBirdConfigs.button_remap[16] = (byte)ConvertKeyMapOutput(((ComboBox)sender).SelectedIndex);
             getStickData = false;
             Thread.Sleep(32);
             fireBirdConfigs.UpdateKeyMaps();
@@ -651,7 +651,7 @@ namespace FireBird_Config_Tool
             {
                 return;
             }
-            fireBirdConfigs.keyMaps[17] = (byte)ConvertKeyMapOutput(((ComboBox)sender).SelectedIndex);
+            fireBirdConfigs.button_remap[17] = (byte)ConvertKeyMapOutput(((ComboBox)sender).SelectedIndex);
             getStickData = false;
             Thread.Sleep(32);
             fireBirdConfigs.UpdateKeyMaps();
@@ -664,7 +664,7 @@ namespace FireBird_Config_Tool
             {
                 return;
             }
-            fireBirdConfigs.keyMaps[12] = (byte)ConvertKeyMapOutput(((ComboBox)sender).SelectedIndex);
+            fireBirdConfigs.button_remap[12] = (byte)ConvertKeyMapOutput(((ComboBox)sender).SelectedIndex);
             getStickData = false;
             Thread.Sleep(32);
             fireBirdConfigs.UpdateKeyMaps();
@@ -677,7 +677,7 @@ namespace FireBird_Config_Tool
             {
                 return;
             }
-            fireBirdConfigs.keyMaps[13] = (byte)ConvertKeyMapOutput(((ComboBox)sender).SelectedIndex);
+            fireBirdConfigs.button_remap[13] = (byte)ConvertKeyMapOutput(((ComboBox)sender).SelectedIndex);
             getStickData = false;
             Thread.Sleep(32);
             fireBirdConfigs.UpdateKeyMaps();
@@ -690,7 +690,7 @@ namespace FireBird_Config_Tool
             {
                 return;
             }
-            fireBirdConfigs.keyMaps[14] = (byte)ConvertKeyMapOutput(((ComboBox)sender).SelectedIndex);
+            fireBirdConfigs.button_remap[14] = (byte)ConvertKeyMapOutput(((ComboBox)sender).SelectedIndex);
             getStickData = false;
             Thread.Sleep(32);
             fireBirdConfigs.UpdateKeyMaps();
@@ -703,7 +703,7 @@ namespace FireBird_Config_Tool
             {
                 return;
             }
-            fireBirdConfigs.keyMaps[15] = (byte)ConvertKeyMapOutput(((ComboBox)sender).SelectedIndex);
+            fireBirdConfigs.button_remap[15] = (byte)ConvertKeyMapOutput(((ComboBox)sender).SelectedIndex);
             getStickData = false;
             Thread.Sleep(32);
             fireBirdConfigs.UpdateKeyMaps();
@@ -716,7 +716,7 @@ namespace FireBird_Config_Tool
             {
                 return;
             }
-            fireBirdConfigs.keyMaps[4] = (byte)ConvertKeyMapOutput(((ComboBox)sender).SelectedIndex);
+            fireBirdConfigs.button_remap[4] = (byte)ConvertKeyMapOutput(((ComboBox)sender).SelectedIndex);
             getStickData = false;
             Thread.Sleep(32);
             fireBirdConfigs.UpdateKeyMaps();
@@ -729,7 +729,7 @@ namespace FireBird_Config_Tool
             {
                 return;
             }
-            fireBirdConfigs.keyMaps[5] = (byte)ConvertKeyMapOutput(((ComboBox)sender).SelectedIndex);
+            fireBirdConfigs.button_remap[5] = (byte)ConvertKeyMapOutput(((ComboBox)sender).SelectedIndex);
             getStickData = false;
             Thread.Sleep(32);
             fireBirdConfigs.UpdateKeyMaps();
@@ -742,7 +742,7 @@ namespace FireBird_Config_Tool
             {
                 return;
             }
-            fireBirdConfigs.keyMaps[6] = (byte)ConvertKeyMapOutput(((ComboBox)sender).SelectedIndex);
+            fireBirdConfigs.button_remap[6] = (byte)ConvertKeyMapOutput(((ComboBox)sender).SelectedIndex);
             getStickData = false;
             Thread.Sleep(32);
             fireBirdConfigs.UpdateKeyMaps();
@@ -755,7 +755,7 @@ namespace FireBird_Config_Tool
             {
                 return;
             }
-            fireBirdConfigs.keyMaps[7] = (byte)ConvertKeyMapOutput(((ComboBox)sender).SelectedIndex);
+            fireBirdConfigs.button_remap[7] = (byte)ConvertKeyMapOutput(((ComboBox)sender).SelectedIndex);
             getStickData = false;
             Thread.Sleep(32);
             fireBirdConfigs.UpdateKeyMaps();
@@ -772,7 +772,7 @@ namespace FireBird_Config_Tool
             colorDialog1.ShowDialog();
             ((Button)sender).BackColor = colorDialog1.Color;
             // Slot 4 is converted with GetGRBFromColor, while slots 0 to 3 use GetGRBFromColor2.
-            fireBirdConfigs.ledColor[4] = GetGRBFromColor(colorDialog1.Color);
+            fireBirdConfigs.led_color[4] = GetGRBFromColor(colorDialog1.Color);
             getStickData = false;
             Thread.Sleep(32);
             fireBirdConfigs.UpdateLedColors();
@@ -788,7 +788,7 @@ namespace FireBird_Config_Tool
             colorDialog1.Color = ((Button)sender).BackColor;
             colorDialog1.ShowDialog();
             ((Button)sender).BackColor = colorDialog1.Color;
-            fireBirdConfigs.ledColor[0] = GetGRBFromColor2(colorDialog1.Color);
+            fireBirdConfigs.led_color[0] = GetGRBFromColor2(colorDialog1.Color);
             getStickData = false;
             Thread.Sleep(32);
             fireBirdConfigs.UpdateLedColors();
@@ -804,7 +804,7 @@ namespace FireBird_Config_Tool
             colorDialog1.Color = ((Button)sender).BackColor;
             colorDialog1.ShowDialog();
             ((Button)sender).BackColor = colorDialog1.Color;
-            fireBirdConfigs.ledColor[1] = GetGRBFromColor2(colorDialog1.Color);
+            fireBirdConfigs.led_color[1] = GetGRBFromColor2(colorDialog1.Color);
             getStickData = false;
             Thread.Sleep(32);
             fireBirdConfigs.UpdateLedColors();
@@ -820,7 +820,7 @@ namespace FireBird_Config_Tool
             colorDialog1.Color = ((Button)sender).BackColor;
             colorDialog1.ShowDialog();
             ((Button)sender).BackColor = colorDialog1.Color;
-            fireBirdConfigs.ledColor[2] = GetGRBFromColor2(colorDialog1.Color);
+            fireBirdConfigs.led_color[2] = GetGRBFromColor2(colorDialog1.Color);
             getStickData = false;
             Thread.Sleep(32);
             fireBirdConfigs.UpdateLedColors();
@@ -836,7 +836,7 @@ namespace FireBird_Config_Tool
             colorDialog1.Color = ((Button)sender).BackColor;
             colorDialog1.ShowDialog();
             ((Button)sender).BackColor = colorDialog1.Color;
-            fireBirdConfigs.ledColor[3] = GetGRBFromColor2(colorDialog1.Color);
+            fireBirdConfigs.led_color[3] = GetGRBFromColor2(colorDialog1.Color);
             getStickData = false;
             Thread.Sleep(32);
             fireBirdConfigs.UpdateLedColors();
@@ -850,7 +850,7 @@ namespace FireBird_Config_Tool
                 return;
             }
             // Checked sends 0 and unchecked sends 1.
-            fireBirdConfigs.playerLedMode = ((CheckBox)sender).Checked ? (byte)0 : (byte)1;
+            fireBirdConfigs.player_led_mode = ((CheckBox)sender).Checked ? (byte)0 : (byte)1;
             getStickData = false;
             Thread.Sleep(32);
             fireBirdConfigs.UpdatePlayerLedMode();
@@ -863,7 +863,7 @@ namespace FireBird_Config_Tool
             {
                 return;
             }
-            fireBirdConfigs.rSmoothing = (uint)((NumericUpDown)sender).Value;
+            fireBirdConfigs.r_smoothing = (uint)((NumericUpDown)sender).Value;
             getStickData = false;
             Thread.Sleep(32);
             fireBirdConfigs.UpdateRsSmoothing();
@@ -876,7 +876,7 @@ namespace FireBird_Config_Tool
             {
                 return;
             }
-            fireBirdConfigs.lSnapbackfixAngleRange = (float)(float)((NumericUpDown)sender).Value;
+            fireBirdConfigs.l_snapbackfix_angle_range = (float)(float)((NumericUpDown)sender).Value;
             getStickData = false;
             Thread.Sleep(32);
             fireBirdConfigs.UpdateLsSnapBackFixAngleRange();
@@ -889,7 +889,7 @@ namespace FireBird_Config_Tool
             {
                 return;
             }
-            fireBirdConfigs.lSnapbackfixDistanceRange = (uint)((NumericUpDown)sender).Value;
+            fireBirdConfigs.l_snapbackfix_distance_range = (uint)((NumericUpDown)sender).Value;
             getStickData = false;
             Thread.Sleep(32);
             fireBirdConfigs.UpdateLsSnapBackFixDistanceRange();
@@ -902,7 +902,7 @@ namespace FireBird_Config_Tool
             {
                 return;
             }
-            fireBirdConfigs.lSnapbackFixSamplingCnt = (uint)((NumericUpDown)sender).Value;
+            fireBirdConfigs.l_snapbackfix_sampling_count = (uint)((NumericUpDown)sender).Value;
             getStickData = false;
             Thread.Sleep(32);
             fireBirdConfigs.UpdateLsSnapBackFixSamplingRate();
@@ -917,7 +917,7 @@ namespace FireBird_Config_Tool
             }
             // CheckedChanged fires on both check and uncheck, so this handler alone sends the mode
             // for either choice: 0 when checked, 1 when not.
-            fireBirdConfigs.lSnapbackfixMode = ((RadioButton)sender).Checked ? (byte)0 : (byte)1;
+            fireBirdConfigs.l_snapbackfix_mode = ((RadioButton)sender).Checked ? (byte)0 : (byte)1;
             getStickData = false;
             Thread.Sleep(32);
             fireBirdConfigs.UpdateLsSnapBackFixMode();
@@ -930,7 +930,7 @@ namespace FireBird_Config_Tool
             {
                 return;
             }
-            fireBirdConfigs.lSnapbackFixSmoothing = (uint)((NumericUpDown)sender).Value;
+            fireBirdConfigs.l_snapbackfix_smoothing = (uint)((NumericUpDown)sender).Value;
             getStickData = false;
             Thread.Sleep(32);
             fireBirdConfigs.UpdateLsSnapBackFixSmoothing();
@@ -943,7 +943,7 @@ namespace FireBird_Config_Tool
             {
                 return;
             }
-            fireBirdConfigs.rSnapbackfixAngleRange = (float)(float)((NumericUpDown)sender).Value;
+            fireBirdConfigs.r_snapbackfix_angle_range = (float)(float)((NumericUpDown)sender).Value;
             getStickData = false;
             Thread.Sleep(32);
             fireBirdConfigs.UpdateRsSnapBackFixAngleRange();
@@ -956,7 +956,7 @@ namespace FireBird_Config_Tool
             {
                 return;
             }
-            fireBirdConfigs.rSnapbackfixDistanceRange = (uint)((NumericUpDown)sender).Value;
+            fireBirdConfigs.r_snapbackfix_distance_range = (uint)((NumericUpDown)sender).Value;
             getStickData = false;
             Thread.Sleep(32);
             fireBirdConfigs.UpdateRsSnapBackFixDistanceRange();
@@ -969,7 +969,7 @@ namespace FireBird_Config_Tool
             {
                 return;
             }
-            fireBirdConfigs.rSnapbackFixSamplingCnt = (uint)((NumericUpDown)sender).Value;
+            fireBirdConfigs.r_snapbackfix_sampling_count = (uint)((NumericUpDown)sender).Value;
             getStickData = false;
             Thread.Sleep(32);
             fireBirdConfigs.UpdateRsSnapBackFixSamplingRate();
@@ -982,7 +982,7 @@ namespace FireBird_Config_Tool
             {
                 return;
             }
-            fireBirdConfigs.rSnapbackfixMode = ((RadioButton)sender).Checked ? (byte)0 : (byte)1;
+            fireBirdConfigs.r_snapbackfix_mode = ((RadioButton)sender).Checked ? (byte)0 : (byte)1;
             getStickData = false;
             Thread.Sleep(32);
             fireBirdConfigs.UpdateRsSnapBackFixMode();
@@ -995,7 +995,7 @@ namespace FireBird_Config_Tool
             {
                 return;
             }
-            fireBirdConfigs.rSnapbackFixSmoothing = (uint)((NumericUpDown)sender).Value;
+            fireBirdConfigs.r_snapbackfix_smoothing = (uint)((NumericUpDown)sender).Value;
             getStickData = false;
             Thread.Sleep(32);
             fireBirdConfigs.UpdateRsSnapBackFixSmoothing();

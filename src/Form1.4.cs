@@ -14,7 +14,7 @@ namespace FireBird_Config_Tool
                 return;
             }
 
-            fireBirdConfigs.rumbleMode = (byte)(sender as ComboBox).SelectedIndex;
+            fireBirdConfigs.rumble_mode = (byte)(sender as ComboBox).SelectedIndex;
             // While getStickData is false the handlers here return at once, so no other setting is
             // sent until this update finishes and the flag is set again.
             getStickData = false;
@@ -32,7 +32,7 @@ namespace FireBird_Config_Tool
                 return;
             }
 
-            fireBirdConfigs.lSnapbackFilter = (byte)(sender as TrackBar).Value;
+            fireBirdConfigs.l_snapbackfilter = (byte)(sender as TrackBar).Value;
             getStickData = false;
 
             Thread.Sleep(32);
@@ -43,7 +43,7 @@ namespace FireBird_Config_Tool
 
         private void button19_Click(object sender, EventArgs e)
         {
-            byte[] plotData = SerialInterface.GetData(FireBirdOption.LsSnapbackRecord);
+            byte[] plotData = ConnectionInterface.GetData(FireBirdOption.LsSnapbackRecord);
 
             Point[] pointsArray = new Point[128];
 
@@ -79,7 +79,7 @@ namespace FireBird_Config_Tool
                 return;
             }
 
-            fireBirdConfigs.rSnapbackFilter = (byte)(sender as TrackBar).Value;
+            fireBirdConfigs.r_snapbackfilter = (byte)(sender as TrackBar).Value;
             getStickData = false;
 
             Thread.Sleep(32);

@@ -231,105 +231,105 @@ namespace FireBird_Config_Tool
         /// </summary>
         private void ConfigComponentInit(bool error = false)
         {
-            if (!SerialInterface.Connected()) return;
+            if (!ConnectionInterface.Connected()) return;
             try
             {
                 // Pauses the polling thread's stick requests while the controls are filled; it is
                 // set back to true on every exit path except the early return.
                 getStickData = false;
                 // The button stays disabled when the first threshold entry reads 0xFFFF.
-                button2.Enabled = fireBirdConfigs.lxThreshold[0] != 0xFFFF;
-                button3.Enabled = fireBirdConfigs.rxThreshold[0] != 0xFFFF;
-                textBox1.Text = "0x" + fireBirdConfigs.firmwareVersion.ToString("X4");
-                textBox2.Text = BitConverter.ToString(fireBirdConfigs.macAddress);
+                button2.Enabled = fireBirdConfigs.lx_threshold[0] != 0xFFFF;
+                button3.Enabled = fireBirdConfigs.rx_threshold[0] != 0xFFFF;
+                textBox1.Text = "0x" + fireBirdConfigs.firmware_version.ToString("X4");
+                textBox2.Text = BitConverter.ToString(fireBirdConfigs.mac_address);
                 Console.WriteLine(fireBirdConfigs.rumbleFixed);
                 // Angle correction slots do not follow control numbering (slot 0 goes to
                 // numericUpDown2, slot 4 to numericUpDown1), so keep these pairs together when
                 // editing.
-                numericUpDown2.Value = fireBirdConfigs.lAngleCorrections[0];
-                numericUpDown5.Value = fireBirdConfigs.lAngleCorrections[1];
-                numericUpDown3.Value = fireBirdConfigs.lAngleCorrections[2];
-                numericUpDown6.Value = fireBirdConfigs.lAngleCorrections[3];
-                numericUpDown1.Value = fireBirdConfigs.lAngleCorrections[4];
-                numericUpDown7.Value = fireBirdConfigs.lAngleCorrections[5];
-                numericUpDown4.Value = fireBirdConfigs.lAngleCorrections[6];
-                numericUpDown8.Value = fireBirdConfigs.lAngleCorrections[7];
-                numericUpDown15.Value = fireBirdConfigs.rAngleCorrections[0];
-                numericUpDown12.Value = fireBirdConfigs.rAngleCorrections[1];
-                numericUpDown14.Value = fireBirdConfigs.rAngleCorrections[2];
-                numericUpDown11.Value = fireBirdConfigs.rAngleCorrections[3];
-                numericUpDown16.Value = fireBirdConfigs.rAngleCorrections[4];
-                numericUpDown10.Value = fireBirdConfigs.rAngleCorrections[5];
-                numericUpDown13.Value = fireBirdConfigs.rAngleCorrections[6];
-                numericUpDown9.Value = fireBirdConfigs.rAngleCorrections[7];
-                numericUpDown18.Value = fireBirdConfigs.lDeadZone;
-                numericUpDown19.Value = fireBirdConfigs.rDeadZone;
-                numericUpDown20.Value = fireBirdConfigs.lxSensitivity;
-                numericUpDown21.Value = fireBirdConfigs.lySensitivity;
-                numericUpDown22.Value = fireBirdConfigs.rxSensitivity;
-                numericUpDown23.Value = fireBirdConfigs.rySensitivity;
-                numericUpDown17.Value = fireBirdConfigs.lSmoothing;
-                numericUpDown24.Value = fireBirdConfigs.lSnapbackfixAngleRange;
-                numericUpDown25.Value = fireBirdConfigs.lSnapbackfixDistanceRange;
-                numericUpDown26.Value = fireBirdConfigs.lSnapbackFixSamplingCnt;
+                numericUpDown2.Value = (decimal) fireBirdConfigs.l_angle_corrections[0];
+                numericUpDown5.Value = (decimal) fireBirdConfigs.l_angle_corrections[1];
+                numericUpDown3.Value = (decimal) fireBirdConfigs.l_angle_corrections[2];
+                numericUpDown6.Value = (decimal) fireBirdConfigs.l_angle_corrections[3];
+                numericUpDown1.Value = (decimal) fireBirdConfigs.l_angle_corrections[4];
+                numericUpDown7.Value = (decimal) fireBirdConfigs.l_angle_corrections[5];
+                numericUpDown4.Value = (decimal) fireBirdConfigs.l_angle_corrections[6];
+                numericUpDown8.Value = (decimal) fireBirdConfigs.l_angle_corrections[7];
+                numericUpDown15.Value = (decimal) fireBirdConfigs.r_angle_corrections[0];
+                numericUpDown12.Value = (decimal) fireBirdConfigs.r_angle_corrections[1];
+                numericUpDown14.Value = (decimal) fireBirdConfigs.r_angle_corrections[2];
+                numericUpDown11.Value = (decimal) fireBirdConfigs.r_angle_corrections[3];
+                numericUpDown16.Value = (decimal) fireBirdConfigs.r_angle_corrections[4];
+                numericUpDown10.Value = (decimal) fireBirdConfigs.r_angle_corrections[5];
+                numericUpDown13.Value = (decimal) fireBirdConfigs.r_angle_corrections[6];
+                numericUpDown9.Value = (decimal) fireBirdConfigs.r_angle_corrections[7];
+                numericUpDown18.Value = fireBirdConfigs.l_deadzone[0];
+                numericUpDown19.Value = fireBirdConfigs.r_deadzone[0];
+                numericUpDown20.Value = fireBirdConfigs.lx_sensitivity;
+                numericUpDown21.Value = fireBirdConfigs.ly_sensitivity;
+                numericUpDown22.Value = fireBirdConfigs.rx_sensitivity;
+                numericUpDown23.Value = fireBirdConfigs.ry_sensitivity;
+                numericUpDown17.Value = fireBirdConfigs.l_smoothing;
+                numericUpDown24.Value = (decimal) fireBirdConfigs.l_snapbackfix_angle_range;
+                numericUpDown25.Value = fireBirdConfigs.l_snapbackfix_distance_range;
+                numericUpDown26.Value = fireBirdConfigs.l_snapbackfix_sampling_count;
                 // Mode 0 selects radioButton2 and any non-zero mode selects radioButton1, so
                 // exactly one is checked.
-                radioButton2.Checked = fireBirdConfigs.lSnapbackfixMode == 0;
-                radioButton1.Checked = fireBirdConfigs.lSnapbackfixMode != 0;
-                numericUpDown27.Value = fireBirdConfigs.lSnapbackFixSmoothing;
-                numericUpDown32.Value = fireBirdConfigs.rSmoothing;
-                numericUpDown31.Value = fireBirdConfigs.rSnapbackfixAngleRange;
-                numericUpDown30.Value = fireBirdConfigs.rSnapbackfixDistanceRange;
-                numericUpDown29.Value = fireBirdConfigs.rSnapbackFixSamplingCnt;
-                radioButton3.Checked = fireBirdConfigs.rSnapbackfixMode == 0;
-                radioButton4.Checked = fireBirdConfigs.rSnapbackfixMode != 0;
-                numericUpDown28.Value = fireBirdConfigs.rSnapbackFixSmoothing;
+                radioButton2.Checked = fireBirdConfigs.l_snapbackfix_mode == 0;
+                radioButton1.Checked = fireBirdConfigs.l_snapbackfix_mode != 0;
+                numericUpDown27.Value = fireBirdConfigs.l_snapbackfix_smoothing;
+                numericUpDown32.Value = fireBirdConfigs.r_smoothing;
+                numericUpDown31.Value = (decimal) fireBirdConfigs.r_snapbackfix_angle_range;
+                numericUpDown30.Value = fireBirdConfigs.r_snapbackfix_distance_range;
+                numericUpDown29.Value = fireBirdConfigs.r_snapbackfix_sampling_count;
+                radioButton3.Checked = fireBirdConfigs.r_snapbackfix_mode == 0;
+                radioButton4.Checked = fireBirdConfigs.r_snapbackfix_mode != 0;
+                numericUpDown28.Value = fireBirdConfigs.r_snapbackfix_smoothing;
                 // usbMode is used directly as the list index; a value past the item count throws
                 // and triggers the reset path.
-                comboBox1.SelectedIndex = (int) fireBirdConfigs.usbMode;
+                comboBox1.SelectedIndex = (int) fireBirdConfigs.usb_mode;
                 // FromArgb throws if a component is above 255, which also ends in the reset path.
-                button5.BackColor = Color.FromArgb((int) fireBirdConfigs.switchControllerColor[0], (int) fireBirdConfigs.switchControllerColor[1], (int) fireBirdConfigs.switchControllerColor[2]);
-                button6.BackColor = Color.FromArgb((int) fireBirdConfigs.switchButtonColor[0], (int) fireBirdConfigs.switchButtonColor[1], (int) fireBirdConfigs.switchButtonColor[2]);
-                button7.BackColor = Color.FromArgb((int) fireBirdConfigs.switchLGripColor[0], (int) fireBirdConfigs.switchLGripColor[1], (int) fireBirdConfigs.switchLGripColor[2]);
-                button8.BackColor = Color.FromArgb((int) fireBirdConfigs.switchRGripColor[0], (int) fireBirdConfigs.switchRGripColor[1], (int) fireBirdConfigs.switchRGripColor[2]);
-                Console.WriteLine(fireBirdConfigs.ledColor[4]);
-                button11.BackColor = GetColorFromGRB(fireBirdConfigs.ledColor[0]);
-                button12.BackColor = GetColorFromGRB(fireBirdConfigs.ledColor[0]);
-                button13.BackColor = GetColorFromGRB(fireBirdConfigs.ledColor[0]);
-                button14.BackColor = GetColorFromGRB(fireBirdConfigs.ledColor[0]);
-                button9.BackColor = GetColorFromGRB(fireBirdConfigs.ledColor[4]);
-                button11.BackColor = GetColorFromGRB2(fireBirdConfigs.ledColor[0]);
-                button12.BackColor = GetColorFromGRB2(fireBirdConfigs.ledColor[1]);
-                button13.BackColor = GetColorFromGRB2(fireBirdConfigs.ledColor[2]);
-                button14.BackColor = GetColorFromGRB2(fireBirdConfigs.ledColor[3]);
+                button5.BackColor = Color.FromArgb((int) fireBirdConfigs.switch_controller_color[0], (int) fireBirdConfigs.switch_controller_color[1], (int) fireBirdConfigs.switch_controller_color[2]);
+                button6.BackColor = Color.FromArgb((int) fireBirdConfigs.switch_button_color[0], (int) fireBirdConfigs.switch_button_color[1], (int) fireBirdConfigs.switch_button_color[2]);
+                button7.BackColor = Color.FromArgb((int) fireBirdConfigs.switch_l_grip_color[0], (int) fireBirdConfigs.switch_l_grip_color[1], (int) fireBirdConfigs.switch_l_grip_color[2]);
+                button8.BackColor = Color.FromArgb((int) fireBirdConfigs.switch_r_grip_color[0], (int) fireBirdConfigs.switch_r_grip_color[1], (int) fireBirdConfigs.switch_r_grip_color[2]);
+                Console.WriteLine(fireBirdConfigs.led_color[4]);
+                button11.BackColor = GetColorFromGRB(fireBirdConfigs.led_color[0]);
+                button12.BackColor = GetColorFromGRB(fireBirdConfigs.led_color[0]);
+                button13.BackColor = GetColorFromGRB(fireBirdConfigs.led_color[0]);
+                button14.BackColor = GetColorFromGRB(fireBirdConfigs.led_color[0]);
+                button9.BackColor = GetColorFromGRB(fireBirdConfigs.led_color[4]);
+                button11.BackColor = GetColorFromGRB2(fireBirdConfigs.led_color[0]);
+                button12.BackColor = GetColorFromGRB2(fireBirdConfigs.led_color[1]);
+                button13.BackColor = GetColorFromGRB2(fireBirdConfigs.led_color[2]);
+                button14.BackColor = GetColorFromGRB2(fireBirdConfigs.led_color[3]);
                 // The box is checked only when playerLedMode is 0.
-                checkBox1.Checked = fireBirdConfigs.playerLedMode == 0;
+                checkBox1.Checked = fireBirdConfigs.player_led_mode == 0;
                 // keyMaps hold firmware button codes; ConvertKeyMapInput turns each into its list
                 // position.
-                comboBox2.SelectedIndex = ConvertKeyMapInput(fireBirdConfigs.keyMaps[0]);
-                comboBox3.SelectedIndex = ConvertKeyMapInput(fireBirdConfigs.keyMaps[1]);
-                comboBox4.SelectedIndex = ConvertKeyMapInput(fireBirdConfigs.keyMaps[2]);
-                comboBox5.SelectedIndex = ConvertKeyMapInput(fireBirdConfigs.keyMaps[3]);
-                comboBox16.SelectedIndex = ConvertKeyMapInput(fireBirdConfigs.keyMaps[4]);
-                comboBox17.SelectedIndex = ConvertKeyMapInput(fireBirdConfigs.keyMaps[5]);
-                comboBox18.SelectedIndex = ConvertKeyMapInput(fireBirdConfigs.keyMaps[6]);
-                comboBox19.SelectedIndex = ConvertKeyMapInput(fireBirdConfigs.keyMaps[7]);
-                comboBox6.SelectedIndex = ConvertKeyMapInput(fireBirdConfigs.keyMaps[8]);
-                comboBox7.SelectedIndex = ConvertKeyMapInput(fireBirdConfigs.keyMaps[9]);
-                comboBox8.SelectedIndex = ConvertKeyMapInput(fireBirdConfigs.keyMaps[10]);
-                comboBox9.SelectedIndex = ConvertKeyMapInput(fireBirdConfigs.keyMaps[11]);
-                comboBox10.SelectedIndex = ConvertKeyMapInput(fireBirdConfigs.keyMaps[12]);
-                comboBox11.SelectedIndex = ConvertKeyMapInput(fireBirdConfigs.keyMaps[13]);
-                comboBox12.SelectedIndex = ConvertKeyMapInput(fireBirdConfigs.keyMaps[14]);
-                comboBox13.SelectedIndex = ConvertKeyMapInput(fireBirdConfigs.keyMaps[15]);
-                comboBox15.SelectedIndex = ConvertKeyMapInput(fireBirdConfigs.keyMaps[16]);
-                comboBox14.SelectedIndex = ConvertKeyMapInput(fireBirdConfigs.keyMaps[17]);
+                comboBox2.SelectedIndex = ConvertKeyMapInput(fireBirdConfigs.button_remap[0]);
+                comboBox3.SelectedIndex = ConvertKeyMapInput(fireBirdConfigs.button_remap[1]);
+                comboBox4.SelectedIndex = ConvertKeyMapInput(fireBirdConfigs.button_remap[2]);
+                comboBox5.SelectedIndex = ConvertKeyMapInput(fireBirdConfigs.button_remap[3]);
+                comboBox16.SelectedIndex = ConvertKeyMapInput(fireBirdConfigs.button_remap[4]);
+                comboBox17.SelectedIndex = ConvertKeyMapInput(fireBirdConfigs.button_remap[5]);
+                comboBox18.SelectedIndex = ConvertKeyMapInput(fireBirdConfigs.button_remap[6]);
+                comboBox19.SelectedIndex = ConvertKeyMapInput(fireBirdConfigs.button_remap[7]);
+                comboBox6.SelectedIndex = ConvertKeyMapInput(fireBirdConfigs.button_remap[8]);
+                comboBox7.SelectedIndex = ConvertKeyMapInput(fireBirdConfigs.button_remap[9]);
+                comboBox8.SelectedIndex = ConvertKeyMapInput(fireBirdConfigs.button_remap[10]);
+                comboBox9.SelectedIndex = ConvertKeyMapInput(fireBirdConfigs.button_remap[11]);
+                comboBox10.SelectedIndex = ConvertKeyMapInput(fireBirdConfigs.button_remap[12]);
+                comboBox11.SelectedIndex = ConvertKeyMapInput(fireBirdConfigs.button_remap[13]);
+                comboBox12.SelectedIndex = ConvertKeyMapInput(fireBirdConfigs.button_remap[14]);
+                comboBox13.SelectedIndex = ConvertKeyMapInput(fireBirdConfigs.button_remap[15]);
+                comboBox15.SelectedIndex = ConvertKeyMapInput(fireBirdConfigs.button_remap[16]);
+                comboBox14.SelectedIndex = ConvertKeyMapInput(fireBirdConfigs.button_remap[17]);
                 // Rumble settings exist only from firmware 0x0105; older firmware shows the first
                 // entry with the group disabled.
-                groupBox4.Enabled = fireBirdConfigs.firmwareVersion >= 0x0105;
-                if (fireBirdConfigs.firmwareVersion >= 0x0105)
+                groupBox4.Enabled = fireBirdConfigs.firmware_version >= 0x0105;
+                if (fireBirdConfigs.firmware_version >= 0x0105)
                 {
-                    comboBox20.SelectedIndex = (int) fireBirdConfigs.rumbleMode;
+                    comboBox20.SelectedIndex = (int) fireBirdConfigs.rumble_mode;
                 }
                 else
                 {
@@ -337,12 +337,12 @@ namespace FireBird_Config_Tool
                 }
                 // From firmware 0x0107 the snapback filter sliders and graph replace groupBox5 and
                 // groupBox8; exactly one set is visible.
-                if (fireBirdConfigs.firmwareVersion >= 0x0107)
+                if (fireBirdConfigs.firmware_version >= 0x0107)
                 {
                     groupBox5.Visible = groupBox8.Visible = false;
                     groupBox10.Visible = groupBox11.Visible = groupBox12.Visible = true;
-                    trackBar1.Value = (int) fireBirdConfigs.lSnapbackFilter;
-                    trackBar2.Value = (int) fireBirdConfigs.rSnapbackFilter;
+                    trackBar1.Value = (int) fireBirdConfigs.l_snapbackfilter;
+                    trackBar2.Value = (int) fireBirdConfigs.r_snapbackfilter;
                 }
                 else
                 {
@@ -473,6 +473,8 @@ namespace FireBird_Config_Tool
         /// </summary>
         private void Form1_Load(object sender, EventArgs e)
         {
+            // The port list holds COM names only, so Form1 talks over the CDC transport.
+            ConnectionInterface.ConnectionMethod = ConnectionMethod.CDC;
             StickLPoint.Parent = StickLBase;
             StickLPoint.Dock = DockStyle.Fill;
             Util.EnableDoubleBuffering(StickLPoint);
@@ -504,12 +506,12 @@ namespace FireBird_Config_Tool
                     {
                         // Runs for the life of the process on a pool thread. Any control access
                         // must go through Invoke.
-                        if (SerialInterface.Connected())
+                        if (ConnectionInterface.Connected())
                         {
                             if (getStickData)
                             {
                                 // スティック無段階評価
-                                byte[] resp = SerialInterface.GetData(FireBirdOption.ControllerData);
+                                byte[] resp = ConnectionInterface.GetData(FireBirdOption.ControllerData);
                                 // Each axis is a 16-bit little-endian value at offsets 0x12-0x19
                                 // of the response; 0x800 is treated as the centre.
                                 uint l_x = (uint) (resp[0x12] | (resp[0x13] << 8));
@@ -523,21 +525,21 @@ namespace FireBird_Config_Tool
                                 double lNaturalAngle = Util.CalcAngle((int) l_x - 0x800, (int) l_y - 0x800);
                                 double rNaturalAngle = Util.CalcAngle((int) r_x - 0x800, (int) r_y - 0x800);
                                 // calc deadzone
-                                if (lDist < fireBirdConfigs.lDeadZone)
+                                if (lDist < fireBirdConfigs.l_deadzone[0])
                                 {
                                     lDist = 0;
                                 }
                                 else
                                 {
-                                    lDist = ((lDist - fireBirdConfigs.lDeadZone) * 2048) / (2048 - fireBirdConfigs.lDeadZone);
+                                    lDist = ((lDist - fireBirdConfigs.l_deadzone[0]) * 2048) / (2048 - fireBirdConfigs.l_deadzone[0]);
                                 }
-                                if (rDist < fireBirdConfigs.rDeadZone)
+                                if (rDist < fireBirdConfigs.r_deadzone[0])
                                 {
                                     rDist = 0;
                                 }
                                 else
                                 {
-                                    rDist = ((rDist - fireBirdConfigs.rDeadZone) * 2048) / (2048 - fireBirdConfigs.rDeadZone);
+                                    rDist = ((rDist - fireBirdConfigs.r_deadzone[0]) * 2048) / (2048 - fireBirdConfigs.r_deadzone[0]);
                                 }
                                 // update coordinate
                                 lsX = 0x800 - (uint) (Math.Sin(((lNaturalAngle) * (Math.PI / 180.0))) * lDist);
@@ -545,18 +547,18 @@ namespace FireBird_Config_Tool
                                 rsX = 0x800 - (uint) (Math.Sin((rNaturalAngle) * (Math.PI / 180.0)) * rDist);
                                 rsY = 0x800 + (uint) (Math.Cos((rNaturalAngle) * (Math.PI / 180.0)) * rDist);
                                 // ホールセンサーの状態
-                                resp = SerialInterface.GetData(FireBirdOption.ControllerRawData);
+                                resp = ConnectionInterface.GetData(FireBirdOption.ControllerRawData);
                                 hallSensorLX = (uint) (resp[0x12] | (resp[0x13] << 8));
                                 hallSensorLY = (uint) (resp[0x14] | (resp[0x15] << 8));
                                 hallSensorRX = (uint) (resp[0x16] | (resp[0x17] << 8));
                                 hallSensorRY = (uint) (resp[0x18] | (resp[0x19] << 8));
                                 // Snapbackグラフ生成
-                                if (fireBirdConfigs.firmwareVersion >= 0x0107)
+                                if (fireBirdConfigs.firmware_version >= 0x0107)
                                 {
-                                    fireBirdConfigs.snapbackCnt = SerialInterface.GetDataUInt32(FireBirdOption.SnapbackCount)[0];
-                                    if (lastSnapbackCnt != fireBirdConfigs.snapbackCnt)
+                                    fireBirdConfigs.snapback_record_exe_cnt_l = ConnectionInterface.GetDataUInt32(FireBirdOption.LsSnapbackCount)[0];
+                                    if (lastSnapbackCnt != fireBirdConfigs.snapback_record_exe_cnt_l)
                                     {
-                                        byte[] resp2 = SerialInterface.GetData(FireBirdOption.LsSnapbackRecord);
+                                        byte[] resp2 = ConnectionInterface.GetData(FireBirdOption.LsSnapbackRecord);
                                         // 128 samples are spaced 2 px apart across the 256 px
                                         // width. Each byte is used directly as the y pixel, so 0
                                         // is the top edge. The white line at 127 marks the middle
@@ -581,7 +583,7 @@ namespace FireBird_Config_Tool
                                             pictureBox2.Image = bitmap;
                                         }));
                                     }
-                                    lastSnapbackCnt = fireBirdConfigs.snapbackCnt;
+                                    lastSnapbackCnt = fireBirdConfigs.snapback_record_exe_cnt_l;
                                 }
                                 // Repainting reads the lsX/rsX fields updated above, so it is
                                 // queued only after they are written.
@@ -631,12 +633,12 @@ namespace FireBird_Config_Tool
         /// </summary>
         private void comDeviceSearch()
         {
-            SerialInterface.Close();
+            ConnectionInterface.Close();
             comPortStr.Clear();
             ComPortListCmb.Items.Clear();
             ComPortListCmb.BeginUpdate();
             List<string> arrayComPortName = SerialPort.GetPortNames().ToList();
-            List<string> comDeviceArray = SerialInterface.ComPortNames("057E", "2009");
+            List<string> comDeviceArray = ConnectionInterface.ComPortNames("057E", "2009");
             foreach (var comDeviceName in comDeviceArray)
             {
                 if (arrayComPortName.Contains(comDeviceName))
@@ -645,7 +647,7 @@ namespace FireBird_Config_Tool
                     comPortStr.Add(comDeviceName);
                 }
             }
-            List<string> comDeviceArray2 = SerialInterface.ComPortNames("057E", "0337");
+            List<string> comDeviceArray2 = ConnectionInterface.ComPortNames("057E", "0337");
             foreach (var comDeviceName in comDeviceArray2)
             {
                 if (arrayComPortName.Contains(comDeviceName))
@@ -654,7 +656,7 @@ namespace FireBird_Config_Tool
                     comPortStr.Add(comDeviceName);
                 }
             }
-            List<string> comDeviceArray3 = SerialInterface.ComPortNames("20D6", "A713");
+            List<string> comDeviceArray3 = ConnectionInterface.ComPortNames("20D6", "A713");
             foreach (var comDeviceName in comDeviceArray3)
             {
                 if (arrayComPortName.Contains(comDeviceName))
@@ -672,7 +674,7 @@ namespace FireBird_Config_Tool
                     ComPortListCmb.SelectedIndex = 0;
                     ComPortListCmb.Enabled = false;
                     ComConnectBtn.Enabled = false;
-                    SerialInterface.Open(comPortStr[0]);
+                    ConnectionInterface.Open(comPortStr[0]);
                 }
                 else if (ComPortListCmb.Items.Count > 1)
                 {
@@ -691,7 +693,7 @@ namespace FireBird_Config_Tool
                 }
             } catch(Exception)
             {
-                SerialInterface.Close();
+                ConnectionInterface.Close();
                 comPortStr.Clear();
                 ComPortListCmb.Items.Clear();
                 ComPortListCmb.Items.Add("なし");
@@ -703,7 +705,7 @@ namespace FireBird_Config_Tool
 
         private void button1_Click(object sender, EventArgs e)
         {
-            SerialInterface.Open("COM21");
+            ConnectionInterface.Open("COM21");
         }
 
         /// <summary>
@@ -711,7 +713,7 @@ namespace FireBird_Config_Tool
         /// </summary>
         private void Form1_FormClosed(object sender, FormClosedEventArgs e)
         {
-            SerialInterface.Close();
+            ConnectionInterface.Close();
         }
 
         private void button2_Click(object sender, EventArgs e)
@@ -720,7 +722,7 @@ namespace FireBird_Config_Tool
             {
                 while (true)
                 {
-                    byte[] resp = SerialInterface.GetData(FireBirdOption.ControllerData);
+                    byte[] resp = ConnectionInterface.GetData(FireBirdOption.ControllerData);
                     double coordinateX = (uint) (resp[0x17] | (resp[0x18] << 8)) / (0x800 / 70.0);
                     double coordinateY = (uint) (resp[0x19] | (resp[0x1A] << 8)) / (0x800 / 70.0);
                     Invoke(new System.Action(() =>
@@ -740,7 +742,7 @@ namespace FireBird_Config_Tool
             {
                 leds[i] = 0x202020;
             }
-            SerialInterface.SetData(FireBirdOption.LedColors, leds);
+            ConnectionInterface.SetData(FireBirdOption.LedColors, leds);
         }
 
         private void ComConnectBtn_Click(object sender, EventArgs e)
@@ -748,9 +750,9 @@ namespace FireBird_Config_Tool
             // The count check rules out the placeholder item, which has no port behind it.
             if (comPortStr.Count > 0)
             {
-                SerialInterface.Close();
+                ConnectionInterface.Close();
                 // Relies on list items and comPortStr sharing the same indices.
-                SerialInterface.Open(comPortStr[ComPortListCmb.SelectedIndex]);
+                ConnectionInterface.Open(comPortStr[ComPortListCmb.SelectedIndex]);
                 ComPortListCmb.Enabled = false;
                 ComConnectBtn.Enabled = false;
                 ConfigComponentInit();
