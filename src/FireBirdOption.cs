@@ -182,5 +182,30 @@ namespace FireBird_Config_Tool
         SoftReset = 0xFD,
         Bootloader = 0xFE,
         Reset = 0xFF,
+
+        // FireBirdConfigs.Reload block indices (config groups), not device options; they reuse
+        // numbers of the options above.
+        StickConfig0 = 0x00,
+        StickConfig1 = 0x01,
+        StickConfig2 = 0x02,
+        StickConfig3 = 0x03,
+        StickConfig4 = 0x04,
+        StickConfig5 = 0x05,
+        KeyConfigSelect = 0x06,
+        LsSnapbackConfig = 0x25,
+        RsSnapbackConfig = 0x26,
+        LedConfig = 0x27,
+        ReactiveLedColor7 = 0x2C,
+        RumbleConfig = 0x2D,
+        DeviceMode = 0x2E,
+        UIMode = 0x2F,
+        TriggerConfig = 0x30,
+        HostCheckBypass = 0x31,
+        GyroConfig0 = 0x32,
+        GyroConfig1 = 0x33,
+        PsStickConfig0 = 0x35,
+        PsStickConfig1 = 0x36,
+        LTriggerLowerAnalog = 0x7E,
+        RTriggerLowerAnalog = 0x7F,
     }
 }

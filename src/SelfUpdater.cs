@@ -11,13 +11,15 @@ namespace FireBird_Config_Tool
     public static class SelfUpdater
     {
         private const string UpdateToolBat = "UpdateTool.bat";
+        internal const string UpdateHostUrl = "https://updates.example/file/firebird/";
+        internal const string ToolUpdateUrl = UpdateHostUrl + "tool/";
 
         // サーバ上にある version.txt には「zip名」のみが書かれていると仮定
         public static void RunUpdateProcess()
         {
             try
             {
-                string versionUrl = "https://updates.example/file/firebird/tool/version.txt";
+                string versionUrl = ToolUpdateUrl + "version.txt";
                 string zipname;
                 using (WebClient wc = new WebClient())
                 {
@@ -37,7 +39,7 @@ namespace FireBird_Config_Tool
                     return;
                 }
 
-                string zipUrl = "https://updates.example/file/firebird/tool/" + zipname;
+                string zipUrl = ToolUpdateUrl + zipname;
 
                 string exeDir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
                 if (exeDir == null)

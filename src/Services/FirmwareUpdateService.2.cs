@@ -11,7 +11,7 @@ namespace FireBird_Config_Tool.Services
     /// Derives version text and update availability for bindings from the connected device's
     /// firmware version.
     /// </summary>
-    public class FirmwareUpdateService : IFirmwareUpdateService, INotifyPropertyChanged
+    partial class FirmwareUpdateService : IFirmwareUpdateService, INotifyPropertyChanged
     {
         private bool _fwUpdateEnabled;
         private bool _isV3UpdateAvailable;

@@ -7,7 +7,7 @@ namespace FireBird_Config_Tool.Services
     /// Implementation of IGyroSettingsService
     /// Manages gyroscope settings of the device configuration
     /// </summary>
-    public class GyroSettingsService : IGyroSettingsService, INotifyPropertyChanged
+    partial class GyroSettingsService : IGyroSettingsService, INotifyPropertyChanged
     {
         /// <summary>
         /// Every property reads and writes the shared FireBirdConfigs through GlobalVar.Main.MWVM

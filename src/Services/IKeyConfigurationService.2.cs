@@ -6,7 +6,7 @@ using System.Windows;
 
 namespace FireBird_Config_Tool.Services
 {
-    public interface IKeyConfigurationService : INotifyPropertyChanged
+    partial interface IKeyConfigurationService : INotifyPropertyChanged
     {
         // キー設定
         int KeyConfigSelectedIndex { get; set; }

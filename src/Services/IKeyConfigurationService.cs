@@ -6,12 +6,7 @@ namespace FireBird_Config_Tool.Services
     /// Selection state for key configuration. Implementations also raise "KeyMapUpdated" as a
     /// redraw signal.
     /// </summary>
-    public interface IKeyConfigurationService : INotifyPropertyChanged
+    public partial interface IKeyConfigurationService
     {
-        int KeyConfigSelectedIndex { get; set; }
-        int KeyConfigHostSelectedIndex { get; set; }
-        int KeyConfigSelectCmbIndex { get; set; }
-        string[] KeyConfigNames { get; }
-        void ResetSelectionState();
     }
 }

@@ -1,6 +1,6 @@
 namespace FireBird_Config_Tool.Services
 {
-    internal static class KeyConfigurationHostOrder
+    static partial class KeyConfigurationHostOrder
     {
         /// <summary>
         /// Tab position i shows host DefaultOrder[i]. Each value appears only once, so the reverse

@@ -8,7 +8,7 @@ namespace FireBird_Config_Tool.Services
     /// Implementation of IKeyConfigurationService
     /// Manages key mapping configuration
     /// </summary>
-    public class KeyConfigurationService : IKeyConfigurationService, INotifyPropertyChanged
+    partial class KeyConfigurationService : IKeyConfigurationService, INotifyPropertyChanged
     {
         /// <summary>
         /// This is the profile index being edited in the UI, kept in 0..127 by the setter. It is

@@ -9,7 +9,7 @@ using Livet.Messaging.IO;
 using FireBird_Config_Tool.Models;
 using System.Text.Json;
 
-namespace FireBird_Config_Tool.ViewModels
+namespace FireBird_Config_Tool.Models
 {
 	/// <summary>
 	/// Two control points shape a stick response curve; values appear to be on a 0 to 100 scale,

@@ -8,9 +8,6 @@ using System.Windows;
 
     public partial class MainWindowViewModel : ViewModel
     {
-        private ushort _lTriggerCalibrationMin;
-        private ushort _rTriggerCalibrationMin;
-
         /// <summary>
         /// Left and Right choose the byte offsets in the settings arrays and the property names
         /// raised. Their numeric values are not used.

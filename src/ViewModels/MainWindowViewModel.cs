@@ -895,45 +895,6 @@ namespace FireBird_Config_Tool.ViewModels {
 			}
 		}
 
-		public ViewModelCommand CDCConnectCommand
-		{
-			get
-			{
-				if (_CDCConnectCommand == null)
-				{
-					_CDCConnectCommand = new ViewModelCommand(CDCConnect);
-				}
-
-				return _CDCConnectCommand;
-			}
-		}
-
-		public ViewModelCommand ToggleConnectionCommand
-		{
-			get
-			{
-				if (_ToggleConnectionCommand == null)
-				{
-					_ToggleConnectionCommand = new ViewModelCommand(ToggleConnection);
-				}
-
-				return _ToggleConnectionCommand;
-			}
-		}
-
-		public ViewModelCommand CDCDeviceReloadCommand
-		{
-			get
-			{
-				if (_CDCDeviceReloadCommand == null)
-				{
-					_CDCDeviceReloadCommand = new ViewModelCommand(CDCDeviceSearch);
-				}
-
-				return _CDCDeviceReloadCommand;
-			}
-		}
-
 
 		/// <summary>
 		/// Scales the default window size by the desktop DPI and builds the tournament button

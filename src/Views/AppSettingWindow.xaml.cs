@@ -25,8 +25,8 @@ namespace FireBird_Config_Tool.Views
             // drawn its content.
             _overlayManager = new OverlayManager(
                 this,
-                opacity: 10,
-                baseColor: Color.FromArgb(1, 0, 0, 0)
+                thickness: 10,
+                overlayColor: Color.FromArgb(1, 0, 0, 0)
             );
         }
 

@@ -31,6 +31,21 @@ namespace FireBird_Config_Tool.Views
             // Null-conditional, because the window can close before its content has rendered.
             _overlayManager?.Dispose();
             base.OnClosed(e);
+            // Stops the device loops, closes the port and ends the process.
+            MWVM?.FormCloseEvent();
+        }
+
+        // Live stick polling runs fast only while the window has focus (MWVM.AppFocus).
+        protected override void OnActivated(EventArgs e)
+        {
+            base.OnActivated(e);
+            if (MWVM != null) MWVM.AppFocus = true;
+        }
+
+        protected override void OnDeactivated(EventArgs e)
+        {
+            base.OnDeactivated(e);
+            if (MWVM != null) MWVM.AppFocus = false;
         }
 
         private void FixDpi()

@@ -16,6 +16,8 @@ namespace FireBird_Config_Tool.Views
     {
         private void MainWindow_Loaded(object sender, RoutedEventArgs e)
         {
+            // Loads settings, lists ports, auto-connects and starts polling once the window is shown.
+            MWVM.Initialize();
         }
 
         private void NaviView_OnSelectionChanged(object sender, SelectionChangedEventArgs args)
