@@ -22,7 +22,7 @@ namespace FireBird_Config_Tool.Models
 
         private static System.Windows.Forms.ColorDialog _colorDialog;
         // Shared colour picker dialog, created on first use.
-        public static System.Windows.Forms.ColorDialog ColorDialog => _colorDialog ??= new System.Windows.Forms.ColorDialog { FullOpen = true };
+        public static System.Windows.Forms.ColorDialog ColorDialog => _colorDialog ??= new System.Windows.Forms.ColorDialog();
 
         // Pages currently shown, registered by their constructors.
         public static KeyMapPage CurrentKeyMapPage;
