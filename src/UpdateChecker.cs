@@ -33,6 +33,7 @@ namespace FireBird_Config_Tool
                     SelectedLanguage = "en",
                     SkipToolUpdateCheck = false,
                 };
+                Directory.CreateDirectory("./Setting");
                 File.WriteAllText(settingFilePath, JsonSerializer.Serialize(newSettings));
                 // On first run the file is only created, so the first actual check happens on a
                 // later launch.

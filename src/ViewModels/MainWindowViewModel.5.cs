@@ -95,6 +95,7 @@ namespace FireBird_Config_Tool.ViewModels
             RaisePropertyChanged("KeyNamesPC");
             RaisePropertyChanged("KeyNames");
             RaisePropertyChanged("GyroKeyNames");
+            GyroSettingsService.UpdateGyroKeyMapView();
             RaisePropertyChanged("KeyNamesPlayStation");
             RaisePropertyChanged("KeyNamesPS3");
             RaisePropertyChanged("KeyNamesSwitch");
