@@ -191,7 +191,7 @@ namespace FireBird_Config_Tool
         StickConfig3 = 0x03,
         StickConfig4 = 0x04,
         StickConfig5 = 0x05,
-        KeyConfigSelect = 0x06,
+        KeyConfigSelect = 0x34, // also rereads the key maps (0x06 would skip them)
         LsSnapbackConfig = 0x25,
         RsSnapbackConfig = 0x26,
         LedConfig = 0x27,
