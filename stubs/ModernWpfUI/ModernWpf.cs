@@ -45,6 +45,7 @@ namespace ModernWpf
             get => _accent;
             set
             {
+                if (_accent == value) return;
                 _accent = value;
                 if (value is Color c)
                 {
