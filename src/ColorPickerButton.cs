@@ -7,10 +7,10 @@ using System.Windows.Media;
 namespace FireBird_Config_Tool
 {
     // Button that shows CurrentColor as its background; the page picks the colour in OnClicked.
-    public abstract class ColorPickerButtonBase : Button
+    public class ColorPickerButton : Button
     {
         public static readonly DependencyProperty CurrentColorProperty =
-            DependencyProperty.Register(nameof(CurrentColor), typeof(Brush), typeof(ColorPickerButtonBase),
+            DependencyProperty.Register(nameof(CurrentColor), typeof(Brush), typeof(ColorPickerButton),
                 new FrameworkPropertyMetadata(Brushes.Transparent, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
 
         public Brush CurrentColor
@@ -19,16 +19,13 @@ namespace FireBird_Config_Tool
             set => SetValue(CurrentColorProperty, value);
         }
 
-        protected ColorPickerButtonBase()
+        public ColorPickerButton()
         {
             MinWidth = 40;
             MinHeight = 24;
             SetBinding(BackgroundProperty, new Binding(nameof(CurrentColor)) { Source = this });
         }
-    }
 
-    public class ColorPickerButton : ColorPickerButtonBase
-    {
         public class OnClickedEventArgs : EventArgs
         {
             public OnClickedEventArgs(ColorPickerButton button) => ColorPickerButton = button;
@@ -46,22 +43,8 @@ namespace FireBird_Config_Tool
         }
     }
 
-    public class ColorPickerButton2 : ColorPickerButtonBase
+    // The same control under the name the LED page's breathing and fire colours use.
+    public class ColorPickerButton2 : ColorPickerButton
     {
-        public class OnClickedEventArgs : EventArgs
-        {
-            public OnClickedEventArgs(ColorPickerButton2 button) => ColorPickerButton = button;
-            public ColorPickerButton2 ColorPickerButton { get; }
-        }
-
-        public delegate void OnClickedEventHandler(OnClickedEventArgs e);
-
-        public event OnClickedEventHandler OnClicked;
-
-        protected override void OnClick()
-        {
-            base.OnClick();
-            OnClicked?.Invoke(new OnClickedEventArgs(this));
-        }
     }
 }

@@ -64,13 +64,12 @@ namespace MetroRadiance.UI
 
         public Accent Accent { get; private set; } = Accent.None;
 
-        public IDisposable Register(Application app, Theme theme, Accent accent)
+        public void Register(Application app, Theme theme, Accent accent)
         {
             _app = app ?? throw new ArgumentNullException(nameof(app));
             Theme = theme ?? Theme.Dark;
             Accent = accent ?? Accent.None;
             Apply(Theme, Accent);
-            return new Registration(this, app);
         }
 
         public void ChangeTheme(Theme theme)
@@ -112,24 +111,6 @@ namespace MetroRadiance.UI
             };
             if (app.Dispatcher.CheckAccess()) write();
             else app.Dispatcher.BeginInvoke(write);
-        }
-
-        private sealed class Registration : IDisposable
-        {
-            private readonly ThemeService _owner;
-            private readonly Application _app;
-
-            public Registration(ThemeService owner, Application app)
-            {
-                _owner = owner;
-                _app = app;
-            }
-
-            // Stops applying changes to this application's resources.
-            public void Dispose()
-            {
-                if (_owner._app == _app) _owner._app = null;
-            }
         }
     }
 }
