@@ -1357,7 +1357,7 @@ namespace FireBird_Config_Tool
 
                 while (Environment.TickCount < tick)
                 {
-                    var tmp = hidDevice.Receive();
+                    var tmp = hidDevice.Receive(timeoutMs);
 
                     if (expected == 0)
                     {
@@ -1412,7 +1412,7 @@ namespace FireBird_Config_Tool
 
                 while (Environment.TickCount < tick)
                 {
-                    var tmp = hidDevice.Receive();
+                    var tmp = hidDevice.Receive(timeoutMs);
                     if (tmp != null && tmp.Length > 0)
                     {
                         for (int i = 0; i < tmp.Length; i++)

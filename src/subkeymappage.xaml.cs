@@ -200,8 +200,9 @@ namespace FireBird_Config_Tool
 			}
 
 			int newIndex = KeyConfigurationHostOrder.GetSelectionIndexByHost(ResolveHostId(tabItem), viewModel.IsDS4);
-			// The cached index skips writes to the view model that would not change anything.
-			if (_keyConfigHostSelectedIndex != newIndex)
+			// A write is skipped only when both the cache and the view model already hold the index;
+			// a reset while another profile's page was loaded changes the view model alone.
+			if (_keyConfigHostSelectedIndex != newIndex || viewModel.KeyConfigHostSelectedIndex != newIndex)
 			{
 				_keyConfigHostSelectedIndex = newIndex;
 				viewModel.KeyConfigHostSelectedIndex = newIndex;

@@ -14,7 +14,8 @@ namespace FireBird_Config_Tool.Models
     // HID fallback transport: one 64-byte output report per Send, one input report per Receive.
     public class HIDCommunication
     {
-        private const int ReadTimeoutMs = 500;
+        // As long as ConnectionInterface's HID read loops wait for a reply.
+        private const int DefaultReadTimeoutMs = 5000;
 
         private HidDevice _device;
         private HidStream _stream;
@@ -32,7 +33,6 @@ namespace FireBird_Config_Tool.Models
                 if (device.GetMaxOutputReportLength() < 2) continue;
                 if (device.TryOpen(out HidStream stream))
                 {
-                    stream.ReadTimeout = ReadTimeoutMs;
                     _device = device;
                     _stream = stream;
                     return true;
@@ -82,10 +82,11 @@ namespace FireBird_Config_Tool.Models
             }
         }
 
-        // Returns one input report without its report-ID byte, or null when none arrived in time.
-        public byte[] Receive()
+        // Returns one input report without its report-ID byte, or null when none arrived within timeoutMs.
+        public byte[] Receive(int timeoutMs = DefaultReadTimeoutMs)
         {
             if (_stream == null) throw new HIDDeviceDisconnectedException("HID device is not open");
+            _stream.ReadTimeout = timeoutMs;
             var buffer = new byte[Math.Max(_device.GetMaxInputReportLength(), 2)];
             int count;
             try
