@@ -711,6 +711,8 @@ namespace FireBird_Config_Tool
                     System.Threading.Thread.Sleep(1);
                 }
 
+                if (result.Count == 0)
+                    return null;
                 result.RemoveAt(0);
                 return result.ToArray();
             }
@@ -1359,7 +1361,7 @@ namespace FireBird_Config_Tool
                 {
                     var tmp = hidDevice.Receive(timeoutMs);
 
-                    if (expected == 0)
+                    if (expected == 0 && tmp != null && tmp.Length > 0)
                     {
                         expected = tmp[0] + 1;
                     }
@@ -1543,7 +1545,7 @@ namespace FireBird_Config_Tool
 
                                 // The length is fixed from byte 0 of the first report, and
                                 // collection stops at length + 1 bytes.
-                                if (expected == 0)
+                                if (expected == 0 && tmp != null && tmp.Length > 0)
                                 {
                                     expected = tmp[0] + 1;
                                 }
@@ -1692,7 +1694,7 @@ namespace FireBird_Config_Tool
                         {
                             var tmp = hidDevice.Receive();
 
-                            if (expected == 0)
+                            if (expected == 0 && tmp != null && tmp.Length > 0)
                             {
                                 expected = tmp[0] + 1;
                             }
@@ -1824,7 +1826,7 @@ namespace FireBird_Config_Tool
                         {
                             var tmp = hidDevice.Receive();
 
-                            if (expected == 0)
+                            if (expected == 0 && tmp != null && tmp.Length > 0)
                             {
                                 expected = tmp[0] + 1;
                             }
@@ -1952,7 +1954,7 @@ namespace FireBird_Config_Tool
                     {
                         var tmp = hidDevice.Receive();
 
-                        if (expected == 0)
+                        if (expected == 0 && tmp != null && tmp.Length > 0)
                         {
                             expected = tmp[0] + 1;
                         }
@@ -2081,7 +2083,7 @@ namespace FireBird_Config_Tool
                         {
                             var tmp = hidDevice.Receive();
 
-                            if (expected == 0)
+                            if (expected == 0 && tmp != null && tmp.Length > 0)
                             {
                                 expected = tmp[0] + 1;
                             }
@@ -2633,21 +2635,21 @@ namespace FireBird_Config_Tool
         {
             var PIDVID = new System.Text.RegularExpressions.Regex(string.Format("^VID_{0}.PID_{1}", VID, PID), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
             var comports = new List<string>();
-            RegistryKey? rk1 = Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Enum");
+            using RegistryKey? rk1 = Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Enum");
             foreach (String s3 in rk1.GetSubKeyNames())
             {
-                RegistryKey? rk2 = rk1.OpenSubKey(s3);
+                using RegistryKey? rk2 = rk1.OpenSubKey(s3);
                 foreach (String s in rk2.GetSubKeyNames())
                 {
                     if (PIDVID.Match(s).Success)
                     {
-                        RegistryKey? rk3 = rk2.OpenSubKey(s);
+                        using RegistryKey? rk3 = rk2.OpenSubKey(s);
                         foreach (String s2 in rk3.GetSubKeyNames())
                         {
-                            RegistryKey? rk4 = rk3.OpenSubKey(s2);
+                            using RegistryKey? rk4 = rk3.OpenSubKey(s2);
                             string location = (string)rk4.GetValue("LocationInformation");
-                            RegistryKey? rk5 = rk4.OpenSubKey("Device Parameters");
-                            string portName = (string)rk5.GetValue("PortName");
+                            using RegistryKey? rk5 = rk4.OpenSubKey("Device Parameters");
+                            string portName = (string)rk5?.GetValue("PortName");
                             // Registry entries remain after a device is unplugged, so only names
                             // the system currently lists as serial ports are kept.
                             if (!string.IsNullOrEmpty(portName) && System.IO.Ports.SerialPort.GetPortNames().Contains(portName))
@@ -2685,7 +2687,7 @@ namespace FireBird_Config_Tool
             // so "USB Serial Device (COM12)" gives COM12.
             var comregex = new System.Text.RegularExpressions.Regex(@"(COM[1-9][0-9]?[0-9]?)");
 
-            var PnpEntities = new System.Management.ManagementClass("Win32_PnPEntity");
+            using var PnpEntities = new System.Management.ManagementClass("Win32_PnPEntity");
             foreach (System.Management.ManagementObject mo in PnpEntities.GetInstances())
             {
                 var name = (string?)mo.GetPropertyValue("Name");
@@ -2790,8 +2792,8 @@ namespace FireBird_Config_Tool
                     new {Vid = 0x1532, Pid = 0x0401}  // DirectInput Controller
                 };
 
-                var usbHubs = new System.Management.ManagementClass("Win32_USBHub");
-                var hubInstances = usbHubs.GetInstances();
+                using var usbHubs = new System.Management.ManagementClass("Win32_USBHub");
+                using var hubInstances = usbHubs.GetInstances();
 
                 // Keep track of detected devices to avoid duplicates
                 var detectedDevices = new Dictionary<string, string>();

@@ -266,11 +266,10 @@ namespace FireBird_Config_Tool
             // its new value, but nothing here sends it later.
             if (!ConnectionInterface.Connected()) return;
 
-            ConnectionInterface.SetData(FireBirdOption.ReactiveColor, reactive_color);
-
+            // Trimmed for firmware below 516 as in UpdateLedColors.
             if (firmware_version < 516)
             {
-                var reactiveColorTmp = new uint[36];
+                var reactiveColorTmp = new uint[32];
                 Array.Copy(reactive_color, reactiveColorTmp, reactiveColorTmp.Length);
                 ConnectionInterface.SetData(FireBirdOption.ReactiveColor, reactiveColorTmp);
             }
@@ -1157,7 +1156,7 @@ namespace FireBird_Config_Tool
                     }
                     if (index == 0xfe)
                     {
-                        check_sw_pc = ConnectionInterface.GetData(FireBirdOption.SwUsbMode)[0];
+                        check_sw_pc = ConnectionInterface.GetData(FireBirdOption.CheckUsbHost)[0];
                     }
                     // Index 0x2D rereads the rumble mode, both rumble powers and, from firmware
                     // 521, both minimums.

@@ -10,6 +10,6 @@ namespace FireBird_Config_Tool
         UInt32 = 1 << 16,
         Float  = 1 << 17,
         KeyMap = 1 << 18,
-        KeyMap2 = 1 << 18
+        KeyMap2 = 1 << 19
     }
 }

@@ -46,6 +46,9 @@ namespace FireBird_Config_Tool
                     serial.RtsEnable = true;
                     serial.DataBits = 8;
                     serial.StopBits = StopBits.One;
+                    // A reply that does not complete within a second throws TimeoutException in
+                    // ReadByte, which the reads turn into null.
+                    serial.ReadTimeout = 1000;
                     serial.PortName = portName;
                     serial.Open();
                 }
@@ -381,26 +384,25 @@ namespace FireBird_Config_Tool
             var reVid = new Regex(pattern, RegexOptions.IgnoreCase);
             var comPorts = new List<string>();
             var rk1 = Registry.LocalMachine;
-            var rk2 = rk1.OpenSubKey("SYSTEM\\CurrentControlSet\\Enum");
+            using var rk2 = rk1.OpenSubKey("SYSTEM\\CurrentControlSet\\Enum");
 
             foreach (var s3 in rk2.GetSubKeyNames())
             {
-                var rk3 = rk2.OpenSubKey(s3);
+                using var rk3 = rk2.OpenSubKey(s3);
                 foreach (var s in rk3.GetSubKeyNames())
                 {
                     if (reVid.Match(s).Success)
                     {
-                        var rk4 = rk3.OpenSubKey(s);
+                        using var rk4 = rk3.OpenSubKey(s);
                         foreach (var s2 in rk4.GetSubKeyNames())
                         {
-                            var rk5 = rk4.OpenSubKey(s2);
+                            using var rk5 = rk4.OpenSubKey(s2);
                             // Read but never used.
                             var location = (string)rk5.GetValue("LocationInformation");
-                            var rk6 = rk5.OpenSubKey("Device Parameters");
-                            var portName = (string)rk6.GetValue("PortName");
+                            using var rk6 = rk5.OpenSubKey("Device Parameters");
+                            var portName = (string)rk6?.GetValue("PortName");
                             // Only ports that Windows currently lists count; registry entries for
-                            // unplugged devices are skipped. Any missing subkey throws
-                            // NullReferenceException.
+                            // unplugged devices, or without Device Parameters, are skipped.
                             if (!string.IsNullOrEmpty(portName) && SerialPort.GetPortNames().Contains(portName))
                                 comPorts.Add((string)rk6.GetValue("PortName"));
                         }
@@ -416,8 +418,9 @@ namespace FireBird_Config_Tool
             // Up to three digits, so COM1 through COM999 match. Without a closing anchor, COM1000
             // still matches on its first part.
             var re = new Regex("(COM[1-9][0-9]?[0-9]?)");
-            var searcher = new ManagementClass("Win32_PnPEntity");
-            foreach (var mo in searcher.GetInstances())
+            using var searcher = new ManagementClass("Win32_PnPEntity");
+            using var instances = searcher.GetInstances();
+            foreach (var mo in instances)
             {
                 var name = mo.GetPropertyValue("Name");
                 if (name != null)
@@ -479,8 +482,9 @@ namespace FireBird_Config_Tool
         {
             var ar = new ArrayList();
             var re = new Regex("(COM[1-9][0-9]?[0-9]?)");
-            var searcher = new ManagementClass("Win32_PnPEntity");
-            foreach (var mo in searcher.GetInstances())
+            using var searcher = new ManagementClass("Win32_PnPEntity");
+            using var instances = searcher.GetInstances();
+            foreach (var mo in instances)
             {
                 var name = (string)mo.GetPropertyValue("Name");
                 if (name != null)

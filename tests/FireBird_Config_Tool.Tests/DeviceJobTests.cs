@@ -20,9 +20,9 @@ namespace FireBird_Config_Tool.Tests
             Cfg.breathing_color = new uint[] { 1, 2, 3, 4, 5, 0xFFFFFF };
             Cfg.UpdateBreathingColor();
             Cfg.reactive_color[35] = 0xABCDEF;
-            Cfg.UpdateReactiveColor(); // sends the colours twice
+            Cfg.UpdateReactiveColor();
 
-            Assert.Equal(Bytes(Cfg.led_color), StoredAfter(6, 0x15));
+            Assert.Equal(Bytes(Cfg.led_color), StoredAfter(5, 0x15));
             Assert.Equal(new byte[] { 2 }, Dev.Stored(0x36));
             Assert.Equal(Cfg.led_power, Dev.Stored(0x34));
             Assert.Equal(Bytes(Cfg.breathing_color), Dev.Stored(0x3B));
@@ -37,11 +37,15 @@ namespace FireBird_Config_Tool.Tests
             Cfg.firmware_version = firmware;
             for (int i = 0; i < 36; i++) Cfg.led_color[i] = 0x010000u * (uint)i + 1;
             Cfg.led_power = new byte[] { 1, 2, 3, 4, 5, 6, 7 };
+            Cfg.reactive_color = Cfg.led_color.Reverse().ToArray();
             Cfg.UpdateLedColors();
             Cfg.UpdateLedPower();
+            Cfg.UpdateReactiveColor();
 
-            Assert.Equal(Bytes(Cfg.led_color.Take(colours).ToArray()), StoredAfter(2, 0x15));
+            Assert.Equal(Bytes(Cfg.led_color.Take(colours).ToArray()), StoredAfter(3, 0x15));
             Assert.Equal(Cfg.led_power.Take(powerBytes).ToArray(), Dev.Stored(0x34));
+            Assert.Equal(Bytes(Cfg.reactive_color.Take(colours).ToArray()), Dev.Stored(0x40));
+            Assert.Equal(3, Dev.Received.Count); // one write each
         }
 
         [Fact]

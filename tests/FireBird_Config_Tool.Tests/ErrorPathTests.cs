@@ -1,4 +1,5 @@
 using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace FireBird_Config_Tool.Tests
@@ -15,6 +16,20 @@ namespace FireBird_Config_Tool.Tests
             Assert.Null(ConnectionInterface.GetDataUInt32(FireBirdOption.LedColors));
             Assert.Null(ConnectionInterface.GetDataFloat(FireBirdOption.LsAngleCorrections));
             Assert.Null(ConnectionInterface.TryGetFirmwareVersionLegacyFirst(200));
+        }
+
+        // SerialInterface, the older CDC class, on the same silent device: its read times out.
+        [Fact]
+        public async Task SerialInterfaceReplyThatNeverComesGivesNull()
+        {
+            ConnectionInterface.Close();
+            Dev.Silent = true;
+            SerialInterface.Open(Dev.SlavePath);
+            var read = Task.Run(() => SerialInterface.GetData(FireBirdOption.Platform));
+
+            Assert.Same(read, await Task.WhenAny(read, Task.Delay(5000)));
+            Assert.Null(await read);
+            SerialInterface.Close();
         }
 
         [Fact]
