@@ -9,7 +9,8 @@ namespace FireBird_Config_Tool
         public string SelectedLanguage { get; set; }
         public bool SkipToolUpdateCheck { get; set; }
         public bool SkipFirmwareUpdateCheck { get; set; }
-        public bool AutoConnect { get; set; }
+        // True unless a file says otherwise, as in the service's defaults.
+        public bool AutoConnect { get; set; } = true;
         public string ThemeMode { get; set; }
         public string AccentColor { get; set; }
     }

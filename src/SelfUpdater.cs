@@ -86,7 +86,8 @@ namespace FireBird_Config_Tool
                     sw.WriteLine("del \"" + Path.Combine(exeDir, currentName) + "\" > nul 2>&1");
 
                     // ZIPを解凍 → exeDir に展開し、解凍が完了した後にbatの実行ディレクトリにある ZIP ファイルを削除する
-                    sw.WriteLine("powershell -Command \"Expand-Archive -Force '" + downloadZipPath + "' '" + exeDir + "'\"");
+                    // PowerShell reads '' inside a single-quoted string as one apostrophe.
+                    sw.WriteLine("powershell -Command \"Expand-Archive -Force '" + downloadZipPath.Replace("'", "''") + "' '" + exeDir.Replace("'", "''") + "'\"");
                     sw.WriteLine("del \"" + downloadZipPath + "\" > nul 2>&1");
 
                     // 必要ならば、解凍で展開されたEXE名を動的に起動する前に、targetExePathを currentName にリネームしておく

@@ -109,9 +109,6 @@ namespace FireBird_Config_Tool.Services
                         settings.ThemeMode = settings.ThemeMode ?? "Dark";
                         settings.AccentColor = settings.AccentColor ?? "Red";
                         settings.SelectedLanguage = settings.SelectedLanguage ?? "en";
-                        settings.SkipToolUpdateCheck = false;
-                        settings.SkipFirmwareUpdateCheck = false;
-                        settings.AutoConnect = true;
 
                         CurrentSettings = settings;
                         return settings;

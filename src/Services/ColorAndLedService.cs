@@ -142,14 +142,14 @@ namespace FireBird_Config_Tool.Services
         }
 
         /// <summary>
-        /// Both lists are cleared first, so reloading never duplicates entries. The built-ins are
-        /// added in the same order for both languages, so a given index selects the same colours
-        /// whatever the language.
+        /// Both lists are cleared before they are refilled, so reloading never duplicates entries;
+        /// the user list only once its file has been read. The built-ins are added in the same
+        /// order for both languages, so a given index selects the same colours whatever the
+        /// language.
         /// </summary>
         public void ReloadProConColors(bool isJapanese)
         {
             _proConColors.Clear();
-            _userProConColors.Clear();
 
             // Create built-in color schemes
             if (isJapanese)
@@ -232,6 +232,7 @@ namespace FireBird_Config_Tool.Services
                     {
                         var json = _fileSystem.ReadAllText(UserColorsPath);
                         var userColors = JsonSerializer.Deserialize<List<ProConColor>>(json);
+                        _userProConColors.Clear();
                         // A file that deserializes to null leaves the user list empty without
                         // rewriting the file.
                         if (userColors != null)
@@ -242,8 +243,8 @@ namespace FireBird_Config_Tool.Services
                 }
                 catch
                 {
-                    // On a read or parse failure the user list is still empty here, so the
-                    // unreadable file is overwritten with an empty list.
+                    // On a read or parse failure the user list still holds what it held, and
+                    // that is written back over the unreadable file.
                     SaveUserProConColors();
                 }
             }
@@ -329,8 +330,8 @@ namespace FireBird_Config_Tool.Services
             SaveUserProConColors();
             UpdateDeviceColorList();
 
-            // Update selection
-            if (DeviceColorSelectedIndex > index && DeviceColorSelectedIndex > 0)
+            // Update selection; a deleted last entry moves it back onto the list
+            if ((DeviceColorSelectedIndex > index || DeviceColorSelectedIndex >= _deviceColorList.Count) && DeviceColorSelectedIndex > 0)
             {
                 DeviceColorSelectedIndex--;
             }

@@ -683,11 +683,12 @@ namespace FireBird_Config_Tool.Services
             mwvm.RsMargin = x1.ToString() + "," + y1.ToString() + ",0,0";
 
             // The position is rebuilt from angle and distance on the 12-bit scale. X is 2048 minus
-            // the sine term and Y is 2048 plus the cosine term.
-            _lX = 2048 - (uint)(Math.Sin(angle0 * (Math.PI / 180.0)) * d0);
-            _lY = 2048 + (uint)(Math.Cos(angle0 * (Math.PI / 180.0)) * d0);
-            _rX = 2048 - (uint)(Math.Sin(angle1 * (Math.PI / 180.0)) * d1);
-            _rY = 2048 + (uint)(Math.Cos(angle1 * (Math.PI / 180.0)) * d1);
+            // the sine term and Y is 2048 plus the cosine term; the terms are signed, so they are
+            // truncated as int before the sum is taken as uint.
+            _lX = (uint)(2048 - (int)(Math.Sin(angle0 * (Math.PI / 180.0)) * d0));
+            _lY = (uint)(2048 + (int)(Math.Cos(angle0 * (Math.PI / 180.0)) * d0));
+            _rX = (uint)(2048 - (int)(Math.Sin(angle1 * (Math.PI / 180.0)) * d1));
+            _rY = (uint)(2048 + (int)(Math.Cos(angle1 * (Math.PI / 180.0)) * d1));
             // Labels are built only while page 0 is showing.
             if (GlobalVar.CurrentPageIndex == 0)
             {
@@ -708,13 +709,22 @@ namespace FireBird_Config_Tool.Services
                 // Snapback counters and records are read only on firmware 0x0110 or later.
                 if (mwvm.FireBirdConfigs.firmware_version >= 0x0110)
                 {
-                    mwvm.FireBirdConfigs.snapback_record_exe_cnt_r = ConnectionInterface.GetDataUInt32(FireBirdOption.RsSnapbackCount)[0];
+                    uint[]? rsSnapbackCount = ConnectionInterface.GetDataUInt32(FireBirdOption.RsSnapbackCount);
+                    if (rsSnapbackCount == null)
+                    {
+                        return;
+                    }
+                    mwvm.FireBirdConfigs.snapback_record_exe_cnt_r = rsSnapbackCount[0];
                     // The graph is redrawn only when the device counter differs from the last
-                    // poll. The counter is stored afterwards either way, so each new record is
-                    // drawn once.
+                    // poll. The counter is stored afterwards, so each new record is drawn once; a
+                    // failed or short record read returns first and is tried on the next poll.
                     if (_rsSnapbackCountBefore != mwvm.FireBirdConfigs.snapback_record_exe_cnt_r)
                     {
                         var rsSnapbackRecord = ConnectionInterface.GetData(FireBirdOption.RsSnapbackRecord);
+                        if (rsSnapbackRecord == null || rsSnapbackRecord.Length < 128)
+                        {
+                            return;
+                        }
                         var rPoints = new Point[128];
                         var rBmp = new Bitmap(256, 128);
                         var rBmpGraphics = Graphics.FromImage(rBmp);
@@ -733,13 +743,23 @@ namespace FireBird_Config_Tool.Services
                         rBmpGraphics.DrawLines(Pens.Red, rPoints);
                         rBmpGraphics.Dispose();
                         mwvm.SnapbackImageR = Util.ToBitmapImage(rBmp);
+                        rBmp.Dispose();
                     }
                     _rsSnapbackCountBefore = mwvm.FireBirdConfigs.snapback_record_exe_cnt_r;
 
-                    mwvm.FireBirdConfigs.snapback_record_exe_cnt_l = ConnectionInterface.GetDataUInt32(FireBirdOption.LsSnapbackCount)[0];
+                    uint[]? lsSnapbackCount = ConnectionInterface.GetDataUInt32(FireBirdOption.LsSnapbackCount);
+                    if (lsSnapbackCount == null)
+                    {
+                        return;
+                    }
+                    mwvm.FireBirdConfigs.snapback_record_exe_cnt_l = lsSnapbackCount[0];
                     if (_lsSnapbackCountBefore != mwvm.FireBirdConfigs.snapback_record_exe_cnt_l)
                     {
                         var lsSnapbackRecord = ConnectionInterface.GetData(FireBirdOption.LsSnapbackRecord);
+                        if (lsSnapbackRecord == null || lsSnapbackRecord.Length < 128)
+                        {
+                            return;
+                        }
                         var lPoints = new Point[128];
                         var lBmp = new Bitmap(256, 128);
                         var lBmpGraphics = Graphics.FromImage(lBmp);
@@ -754,6 +774,7 @@ namespace FireBird_Config_Tool.Services
                         lBmpGraphics.DrawLines(Pens.Red, lPoints);
                         lBmpGraphics.Dispose();
                         mwvm.SnapbackImageL = Util.ToBitmapImage(lBmp);
+                        lBmp.Dispose();
                     }
                     _lsSnapbackCountBefore = mwvm.FireBirdConfigs.snapback_record_exe_cnt_l;
                 }

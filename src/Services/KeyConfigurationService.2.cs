@@ -41,6 +41,8 @@ namespace FireBird_Config_Tool.Services
                 {
                     _keyConfigSelectedIndex = clampedValue;
                     OnPropertyChanged(nameof(KeyConfigSelectedIndex));
+                    // The host selection read back is the new profile's remembered one.
+                    OnPropertyChanged(nameof(KeyConfigHostSelectedIndex));
                     // Key map cells depend on the profile index, so the map view is refreshed
                     // whenever it changes.
                     UpdateKeyMapView();

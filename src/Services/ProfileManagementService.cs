@@ -205,9 +205,8 @@ namespace FireBird_Config_Tool.Services
             try
             {
                 ProConColors.Clear();
-                // The user list is emptied before loading. If the file then fails to read,
-                // LoadUserProConColors saves this empty list over it.
-                UserProConColors.Clear();
+                // The user list is left for LoadUserProConColors, which replaces it only once the
+                // file has been read; if the file fails to read, the list is saved over it.
 
                 // Preset names follow the UI language, but both branches add the same colours in
                 // the same order. Preset indexes therefore mean the same entry in either language.

@@ -1205,7 +1205,9 @@ namespace FireBird_Config_Tool.Services
                     // The right stick's handshake uses 0x02 and waits for bit 1 (0x02) of the same
                     // status byte.
                     ConnectionInterface.SetData(FireBirdOption.CalibrationCommand, 0x02);
-                    
+
+                    Thread.Sleep(1000);
+
                     while (true)
                     {
                         if (!RsCalibrationRunning)

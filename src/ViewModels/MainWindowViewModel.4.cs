@@ -518,11 +518,12 @@ namespace FireBird_Config_Tool.ViewModels
                 RsMargin = rightX.ToString() + "," + rightY.ToString() + ",0,0";
 
                 // This rebuilds 12-bit coordinates around 2048 from the angle and distance. Both
-                // axes have the opposite sign to the margin offsets above.
-                _lX = 2048 - (uint)(Math.Sin(angleLPrev * Math.PI / 180) * distLPrev);
-                _lY = 2048 + (uint)(Math.Cos(angleLPrev * Math.PI / 180) * distLPrev);
-                _rX = 2048 - (uint)(Math.Sin(angleRPrev * Math.PI / 180) * distRPrev);
-                _rY = 2048 + (uint)(Math.Cos(angleRPrev * Math.PI / 180) * distRPrev);
+                // axes have the opposite sign to the margin offsets above. The terms are signed, so
+                // they are truncated as int before the sum is taken as uint.
+                _lX = (uint)(2048 - (int)(Math.Sin(angleLPrev * Math.PI / 180) * distLPrev));
+                _lY = (uint)(2048 + (int)(Math.Cos(angleLPrev * Math.PI / 180) * distLPrev));
+                _rX = (uint)(2048 - (int)(Math.Sin(angleRPrev * Math.PI / 180) * distRPrev));
+                _rY = (uint)(2048 + (int)(Math.Cos(angleRPrev * Math.PI / 180) * distRPrev));
 
                 if (GlobalVar.CurrentPageIndex == 0)
                 {
@@ -546,13 +547,23 @@ namespace FireBird_Config_Tool.ViewModels
                 // 0x0110.
                 if (GlobalVar.CurrentPageIndex == 4 && FireBirdConfigs.firmware_version >= 0x0110)
                 {
-                    FireBirdConfigs.snapback_record_exe_cnt_r = ConnectionInterface.GetDataUInt32(FireBirdOption.RsSnapbackCount)[0];
+                    uint[] snapbackCountR = ConnectionInterface.GetDataUInt32(FireBirdOption.RsSnapbackCount);
+                    if (snapbackCountR == null)
+                    {
+                        return;
+                    }
+                    FireBirdConfigs.snapback_record_exe_cnt_r = snapbackCountR[0];
                     // The record is fetched and redrawn only when the device's execution count has
                     // changed since the last poll. An unchanged count costs one small read per
-                    // tick. The count is stored whether or not it changed.
+                    // tick. The count is stored once the record is drawn or unchanged; a failed or
+                    // short record read is tried again on the next tick.
                     if (_rsSnapbackCountBefore != FireBirdConfigs.snapback_record_exe_cnt_r)
                     {
                         byte[] byteSnapbackArrayR = ConnectionInterface.GetData(FireBirdOption.RsSnapbackRecord);
+                        if (byteSnapbackArrayR == null || byteSnapbackArrayR.Length < 128)
+                        {
+                            return;
+                        }
                         // Each of the 128 samples is placed 2 pixels apart across the 256-pixel
                         // width. Each byte is halved so that 0 to 255 fits the 128-pixel height;
                         // for example, 126 plots at y = 63 on the white line.
@@ -575,17 +586,27 @@ namespace FireBird_Config_Tool.ViewModels
                         // at 52 and 75 are fixed guides around the white line.
                         g.Dispose();
                         SnapbackImageR = Util.ToBitmapImage(stickImgR);
+                        stickImgR.Dispose();
                         RaisePropertyChanged(nameof(SnapbackImageR));
                     }
                     _rsSnapbackCountBefore = FireBirdConfigs.snapback_record_exe_cnt_r;
 
-                    FireBirdConfigs.snapback_record_exe_cnt_l = ConnectionInterface.GetDataUInt32(FireBirdOption.LsSnapbackCount)[0];
+                    uint[] snapbackCountL = ConnectionInterface.GetDataUInt32(FireBirdOption.LsSnapbackCount);
+                    if (snapbackCountL == null)
+                    {
+                        return;
+                    }
+                    FireBirdConfigs.snapback_record_exe_cnt_l = snapbackCountL[0];
                     // The left stick uses the same count check and drawing as the right stick
                     // above. It has its own _lsSnapbackCountBefore, so each side redraws on its
                     // own.
                     if (_lsSnapbackCountBefore != FireBirdConfigs.snapback_record_exe_cnt_l)
                     {
                         byte[] byteSnapbackArrayL = ConnectionInterface.GetData(FireBirdOption.LsSnapbackRecord);
+                        if (byteSnapbackArrayL == null || byteSnapbackArrayL.Length < 128)
+                        {
+                            return;
+                        }
                         System.Drawing.Point[] glPointArrayL = new System.Drawing.Point[128];
                         System.Drawing.Bitmap stickImgL = new System.Drawing.Bitmap(256, 128);
                         var g = Graphics.FromImage(stickImgL);
@@ -603,6 +624,7 @@ namespace FireBird_Config_Tool.ViewModels
                         g.DrawLines(Pens.Red, glPointArrayL);
                         g.Dispose();
                         SnapbackImageL = Util.ToBitmapImage(stickImgL);
+                        stickImgL.Dispose();
                         RaisePropertyChanged(nameof(SnapbackImageL));
                     }
                     _lsSnapbackCountBefore = FireBirdConfigs.snapback_record_exe_cnt_l;

@@ -637,12 +637,13 @@ namespace FireBird_Config_Tool.ViewModels
                 this.FireBirdConfigs.led_color[17] = BrushToGrb((SolidColorBrush)value);
                 if(GlobalVar.EnabledConfigUpdate)this.FireBirdConfigs.UpdateLedColors();
                 RaisePropertyChanged();
+                RaisePropertyChanged(nameof(StaticShareLedColor));
             }
         }
         
         /// <summary>
-        /// Share reads and writes the same slots 14–17 as StaticDPadLedColor. A change here alters
-        /// what the D-pad getter returns, but only StaticShareLedColor is raised.
+        /// Share reads and writes the same slots 14–17 as StaticDPadLedColor, so each setter
+        /// raises both.
         /// </summary>
         public Brush StaticShareLedColor {
             get {
@@ -657,6 +658,7 @@ namespace FireBird_Config_Tool.ViewModels
                 this.FireBirdConfigs.led_color[17] = BrushToGrb((SolidColorBrush)value);
                 if(GlobalVar.EnabledConfigUpdate)this.FireBirdConfigs.UpdateLedColors();
                 RaisePropertyChanged();
+                RaisePropertyChanged(nameof(StaticDPadLedColor));
             }
         }
         

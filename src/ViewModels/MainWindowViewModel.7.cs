@@ -46,8 +46,9 @@ namespace FireBird_Config_Tool.ViewModels
             {
                 var newValue = currentValue;
                 // The temporary value only has to differ from the real one: a new value of 0
-                // passes through 1, and any other value passes through 0.
-                var tmpValue = (newValue == 0) ? 1 : 0;
+                // passes through 1, and any other value passes through 0. KeyMapSet drops 255, so
+                // 255 stays as it is.
+                var tmpValue = (newValue == 0) ? 1 : (newValue == 255) ? 255 : 0;
                 // The flag is saved and restored, not set back to true. Both writes below happen
                 // with it cleared, and a caller that had it off keeps it off.
                 var tmp = GlobalVar.EnabledConfigUpdate;

@@ -898,8 +898,9 @@ namespace FireBird_Config_Tool.ViewModels
                 GlobalVar.EnabledConfigUpdate = false;
                 // With device writes off, KeyMapSet still changes the local table, so the original
                 // value is written back straight after. If the table is absent, both sets are
-                // dropped and the shown value stays the cached one.
-                KeyMapA = currentValue == 0 ? 1 : 0;
+                // dropped and the shown value stays the cached one. KeyMapSet drops 255, so 255 is
+                // not toggled away.
+                KeyMapA = currentValue == 0 ? 1 : currentValue == 255 ? 255 : 0;
                 RaisePropertyChanged(nameof(KeyMapA));
                 KeyMapA = currentValue;
                 RaisePropertyChanged(nameof(KeyMapA));

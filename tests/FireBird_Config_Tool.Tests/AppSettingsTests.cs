@@ -30,8 +30,11 @@ namespace FireBird_Config_Tool.Tests
             var loaded = service.LoadSettings();
             Assert.Equal(("ja", "Light", "Green"), (loaded.SelectedLanguage, loaded.ThemeMode, loaded.AccentColor));
             Assert.Equal(1, service.LanguageIndex);
-            // LoadSettings sets these three on every load, as the first commit does.
-            Assert.Equal((false, false, true), (loaded.SkipToolUpdateCheck, loaded.SkipFirmwareUpdateCheck, loaded.AutoConnect));
+            Assert.Equal((true, true, false), (loaded.SkipToolUpdateCheck, loaded.SkipFirmwareUpdateCheck, loaded.AutoConnect));
+
+            // A file without AutoConnect, such as the update check's first one, auto-connects.
+            File.WriteAllText(Path.Combine("Setting", "AppSetting.json"), "{\"SelectedLanguage\":\"en\"}");
+            Assert.True(service.LoadSettings().AutoConnect);
 
             File.WriteAllText(Path.Combine("Setting", "AppSetting.json"), "{ broken");
             var defaults = service.LoadSettings();

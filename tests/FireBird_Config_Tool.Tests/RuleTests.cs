@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using FireBird_Config_Tool.Models;
 using FireBird_Config_Tool.Services;
@@ -66,6 +67,22 @@ namespace FireBird_Config_Tool.Tests
         public void HostSelectsTab(int host, bool isDs4, int tab)
         {
             Assert.Equal(tab, KeyConfigurationHostOrder.GetSelectionIndexByHost(host, isDs4));
+        }
+    }
+
+    public class KeyConfigurationServiceTests
+    {
+        // Each profile remembers its own host tab, so switching profile changes the host shown.
+        [Fact]
+        public void ProfileSwitchAnnouncesTheHostSelection()
+        {
+            var service = new KeyConfigurationService();
+            var raised = new List<string>();
+            service.PropertyChanged += (sender, e) => raised.Add(e.PropertyName);
+
+            service.KeyConfigSelectedIndex = 2;
+
+            Assert.Contains(nameof(KeyConfigurationService.KeyConfigHostSelectedIndex), raised);
         }
     }
 
