@@ -426,6 +426,8 @@ namespace FireBird_Config_Tool
                     button4.Enabled = true;
                     button15.Enabled = false;
                 }));
+                // A write that threw may have left getStickData clear.
+                getStickData = true;
                 // Cleared here so the next run does not abort at its first check.
                 lsCancel = false;
             });
@@ -797,6 +799,8 @@ namespace FireBird_Config_Tool
                     button4.Enabled = true;
                     button17.Enabled = false;
                 }));
+                // A write that threw may have left getStickData clear.
+                getStickData = true;
                 // Cleared so the next right-stick run does not abort at once.
                 rsCancel = false;
             });
@@ -995,6 +999,8 @@ namespace FireBird_Config_Tool
                     button4.Enabled = true;
                     button16.Enabled = false;
                 }));
+                // A write that threw may have left getStickData clear.
+                getStickData = true;
                 lsCancel = false;
             });
         }

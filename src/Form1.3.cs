@@ -340,6 +340,8 @@ namespace FireBird_Config_Tool
                     button4.Enabled = true;
                     button18.Enabled = false;
                 }));
+                // A write that threw may have left the flag clear.
+                getStickData = true;
                 rsCancel = false;
             });
         }
@@ -523,7 +525,15 @@ namespace FireBird_Config_Tool
             g.DrawImage(plg, 4, 47, plg.Width, plg.Height);
             g.DrawImage(prg, 152, 47, prg.Width, prg.Height);
             g.Dispose();
+            // Each resource read above is a fresh copy, so all of them are released here.
+            pbase.Dispose();
+            pbutton.Dispose();
+            plg.Dispose();
+            prg.Dispose();
+            pshadow.Dispose();
+            Image previous = pictureBox1.Image;
             pictureBox1.Image = bmp;
+            previous?.Dispose();
         }
 
         private void comboBox2_SelectedIndexChanged(object sender, EventArgs e)

@@ -69,7 +69,9 @@ namespace FireBird_Config_Tool
 
             g.Dispose();
 
+            Image previous = pictureBox2.Image;
             pictureBox2.Image = bitmap;
+            previous?.Dispose();
         }
 
         private void trackBar2_Scroll(object sender, EventArgs e)

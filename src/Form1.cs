@@ -542,10 +542,10 @@ namespace FireBird_Config_Tool
                                     rDist = ((rDist - fireBirdConfigs.r_deadzone[0]) * 2048) / (2048 - fireBirdConfigs.r_deadzone[0]);
                                 }
                                 // update coordinate
-                                lsX = 0x800 - (uint) (Math.Sin(((lNaturalAngle) * (Math.PI / 180.0))) * lDist);
-                                lsY = 0x800 + (uint) (Math.Cos(((lNaturalAngle) * (Math.PI / 180.0))) * lDist);
-                                rsX = 0x800 - (uint) (Math.Sin((rNaturalAngle) * (Math.PI / 180.0)) * rDist);
-                                rsY = 0x800 + (uint) (Math.Cos((rNaturalAngle) * (Math.PI / 180.0)) * rDist);
+                                lsX = (uint) (0x800 - (int) (Math.Sin(((lNaturalAngle) * (Math.PI / 180.0))) * lDist));
+                                lsY = (uint) (0x800 + (int) (Math.Cos(((lNaturalAngle) * (Math.PI / 180.0))) * lDist));
+                                rsX = (uint) (0x800 - (int) (Math.Sin((rNaturalAngle) * (Math.PI / 180.0)) * rDist));
+                                rsY = (uint) (0x800 + (int) (Math.Cos((rNaturalAngle) * (Math.PI / 180.0)) * rDist));
                                 // ホールセンサーの状態
                                 resp = ConnectionInterface.GetData(FireBirdOption.ControllerRawData);
                                 hallSensorLX = (uint) (resp[0x12] | (resp[0x13] << 8));
@@ -580,7 +580,9 @@ namespace FireBird_Config_Tool
                                         // blocks until it is assigned.
                                         Invoke(new System.Action(() =>
                                         {
+                                            Image previous = pictureBox2.Image;
                                             pictureBox2.Image = bitmap;
+                                            previous?.Dispose();
                                         }));
                                     }
                                     lastSnapbackCnt = fireBirdConfigs.snapback_record_exe_cnt_l;
@@ -723,8 +725,8 @@ namespace FireBird_Config_Tool
                 while (true)
                 {
                     byte[] resp = ConnectionInterface.GetData(FireBirdOption.ControllerData);
-                    double coordinateX = (uint) (resp[0x17] | (resp[0x18] << 8)) / (0x800 / 70.0);
-                    double coordinateY = (uint) (resp[0x19] | (resp[0x1A] << 8)) / (0x800 / 70.0);
+                    double coordinateX = (uint) (resp[0x12] | (resp[0x13] << 8)) / (0x800 / 70.0);
+                    double coordinateY = (uint) (resp[0x14] | (resp[0x15] << 8)) / (0x800 / 70.0);
                     Invoke(new System.Action(() =>
                     {
                         StickLPoint.Left = (int) test_base_x - ((int) coordinateX) + 70;

@@ -25,6 +25,8 @@ namespace FireBird_Config_Tool
         {
             if (_attachedToolTip != null)
             {
+                // With StaysOpen only the timer would close it, and the timer goes below.
+                _attachedToolTip.IsOpen = false;
                 _attachedToolTip.Opened     -= ToolTip_OnOpened;
                 _attachedToolTip.Closed     -= ToolTip_OnClosed;
                 _attachedToolTip.MouseLeave -= Any_MouseLeave;

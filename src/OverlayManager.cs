@@ -142,6 +142,8 @@ public sealed class OverlayManager : IDisposable
     
     public void Dispose()
     {
+        // A window whose handle never came must not build the strips after this.
+        _targetWindow.SourceInitialized -= TargetWindowOnSourceInitialized;
         // Later calls return here; the flag is cleared before the strips close.
         if (!_isOverlayActive) return;
 

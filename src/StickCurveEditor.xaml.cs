@@ -350,8 +350,8 @@ namespace FireBird_Config_Tool
             Point pos = e.GetPosition(MainCanvas);
 
             // Point1 is tested first, so when the two circles overlap, only Point1 can be picked
-            // up.
-            if (IsHit(pos, P1X, P1Y))
+            // up, unless Point2 sits at the origin, where Point1 has no room to move.
+            if (IsHit(pos, P1X, P1Y) && (P2X > 0 || P2Y > 0))
                 _currentDrag = DragTarget.Point1;
             else if (IsHit(pos, P2X, P2Y))
                 _currentDrag = DragTarget.Point2;

@@ -36,6 +36,7 @@ namespace FireBird_Config_Tool
             // The alpha channel is dropped on purpose.
             Color col = this.BackColor;
             BackColor = Color.FromArgb(col.R, col.G, col.B);            
+            base.OnVisibleChanged(e);
         }      
         protected override void WndProc(ref Message m)
         {
@@ -55,9 +56,12 @@ namespace FireBird_Config_Tool
         protected override void OnCreateControl()
         {
             // The colour is taken from the themed tab page fill, so the slider blends with tab
-            // pages.
-            VisualStyleRenderer vs = new VisualStyleRenderer(VisualStyleElement.Tab.Pane.Normal);
-            this.BackColor = vs.GetColor(ColorProperty.FillColorHint);   
+            // pages. Without visual styles the control keeps its default colour.
+            if (VisualStyleRenderer.IsSupported && VisualStyleRenderer.IsElementDefined(VisualStyleElement.Tab.Pane.Normal))
+            {
+                VisualStyleRenderer vs = new VisualStyleRenderer(VisualStyleElement.Tab.Pane.Normal);
+                this.BackColor = vs.GetColor(ColorProperty.FillColorHint);   
+            }
             // The colour is set before base creation, so the first paint already uses it.
             base.OnCreateControl();           
         }

@@ -374,8 +374,10 @@ namespace FireBird_Config_Tool
             byte resetCommand = (baseCommand == ResetCommandBasePs4 || baseCommand == ResetCommandBasePs3)
                 ? (byte)(baseCommand + hostIndex)
                 : (byte)(baseCommand + hostIndex * ResetCommandStride);
-            // The reload runs after the command so the page shows the restored defaults.
+            // The reload runs after the command, and the device's time to apply it, so the page
+            // shows the restored defaults.
             ConnectionInterface.SetData(FireBirdOption.ResetCommand, resetCommand);
+            await Task.Delay(ResetCommandDelayMilliseconds);
             ReloadKeyMappings(viewModel);
         }
 
