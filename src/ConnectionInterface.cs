@@ -1361,13 +1361,13 @@ namespace FireBird_Config_Tool
                 {
                     var tmp = hidDevice.Receive(timeoutMs);
 
-                    if (expected == 0 && tmp != null && tmp.Length > 0)
-                    {
-                        expected = tmp[0] + 1;
-                    }
-
                     if (tmp != null && tmp.Length > 0)
                     {
+                        if (expected == 0)
+                        {
+                            expected = tmp[0] + 1;
+                        }
+
                         for (int i = 0; i < tmp.Length && buffer.Count < expected; i++)
                             buffer.Add(tmp[i]);
 
@@ -1543,15 +1543,15 @@ namespace FireBird_Config_Tool
                             {
                                 var tmp = hidDevice.Receive();
 
-                                // The length is fixed from byte 0 of the first report, and
-                                // collection stops at length + 1 bytes.
-                                if (expected == 0 && tmp != null && tmp.Length > 0)
-                                {
-                                    expected = tmp[0] + 1;
-                                }
-
                                 if (tmp != null && tmp.Length > 0)
                                 {
+                                    // The length is fixed from byte 0 of the first report, and
+                                    // collection stops at length + 1 bytes.
+                                    if (expected == 0)
+                                    {
+                                        expected = tmp[0] + 1;
+                                    }
+
                                     for (int i = 0; i < tmp.Length && ret.Count < expected; i++)
                                         ret.Add(tmp[i]);
 
@@ -1694,13 +1694,13 @@ namespace FireBird_Config_Tool
                         {
                             var tmp = hidDevice.Receive();
 
-                            if (expected == 0 && tmp != null && tmp.Length > 0)
-                            {
-                                expected = tmp[0] + 1;
-                            }
-
                             if (tmp != null && tmp.Length > 0)
                             {
+                                if (expected == 0)
+                                {
+                                    expected = tmp[0] + 1;
+                                }
+
                                 for (int i = 0; i < tmp.Length && ret.Count < expected; i++)
                                     ret.Add(tmp[i]);
 
@@ -1826,13 +1826,13 @@ namespace FireBird_Config_Tool
                         {
                             var tmp = hidDevice.Receive();
 
-                            if (expected == 0 && tmp != null && tmp.Length > 0)
-                            {
-                                expected = tmp[0] + 1;
-                            }
-
                             if (tmp != null && tmp.Length > 0)
                             {
+                                if (expected == 0)
+                                {
+                                    expected = tmp[0] + 1;
+                                }
+
                                 for (int i = 0; i < tmp.Length && ret.Count < expected; i++)
                                     ret.Add(tmp[i]);
 
@@ -1954,13 +1954,13 @@ namespace FireBird_Config_Tool
                     {
                         var tmp = hidDevice.Receive();
 
-                        if (expected == 0 && tmp != null && tmp.Length > 0)
-                        {
-                            expected = tmp[0] + 1;
-                        }
-
                         if (tmp != null && tmp.Length > 0)
                         {
+                            if (expected == 0)
+                            {
+                                expected = tmp[0] + 1;
+                            }
+
                             for (int i = 0; i < tmp.Length && buffer.Count < expected; i++)
                                 buffer.Add(tmp[i]);
 
@@ -2083,13 +2083,13 @@ namespace FireBird_Config_Tool
                         {
                             var tmp = hidDevice.Receive();
 
-                            if (expected == 0 && tmp != null && tmp.Length > 0)
-                            {
-                                expected = tmp[0] + 1;
-                            }
-
                             if (tmp != null && tmp.Length > 0)
                             {
+                                if (expected == 0)
+                                {
+                                    expected = tmp[0] + 1;
+                                }
+
                                 for (int i = 0; i < tmp.Length && buffer.Count < expected; i++)
                                     buffer.Add(tmp[i]);
 
