@@ -19,7 +19,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 
-using FireBird_Config_Tool.Commands;
 using FireBird_Config_Tool.Models;
 using FireBird_Config_Tool.Properties;
 using static FireBird_Config_Tool.Models.ComboBoxOptions;
