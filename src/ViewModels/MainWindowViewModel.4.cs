@@ -21,9 +21,6 @@ using System.Windows.Threading;
 
 using FireBird_Config_Tool.Models;
 using FireBird_Config_Tool.Properties;
-using static FireBird_Config_Tool.Models.ComboBoxOptions;
-using static FireBird_Config_Tool.Models.ConfigVar.FireBirdConfig;
-using static FireBird_Config_Tool.Models.ConfigVar.AppSetting;
 
 namespace FireBird_Config_Tool.ViewModels
 {
