@@ -117,9 +117,9 @@ namespace FireBird_Config_Tool
                     // Request frame: the first byte is the count of bytes that follow (2), then a
                     // 0 byte and the option index. The overloads below send 3 and 4 the same way.
                     var packet = new byte[3];
-                    packet[0] = (byte)2;
-                    packet[1] = (byte)0;
-                    packet[2] = (byte)((byte)(index) & 0xFF);
+                    packet[0] = 2;
+                    packet[1] = 0;
+                    packet[2] = (byte)index;
                     serial.Write(packet, 0, packet.Length);
 
                     var recvbuf = new List<byte>();
@@ -144,10 +144,10 @@ namespace FireBird_Config_Tool
                 try
                 {
                     var packet = new byte[4];
-                    packet[0] = (byte)3;
-                    packet[1] = (byte)0;
-                    packet[2] = (byte)((byte)(index) & 0xFF);
-                    packet[3] = (byte)((byte)(keyMapSelector) & 0xFF);
+                    packet[0] = 3;
+                    packet[1] = 0;
+                    packet[2] = (byte)index;
+                    packet[3] = (byte)keyMapSelector;
                     serial.Write(packet, 0, packet.Length);
 
                     var recvbuf = new List<byte>();
@@ -170,11 +170,11 @@ namespace FireBird_Config_Tool
                 try
                 {
                     var packet = new byte[5];
-                    packet[0] = (byte)4;
-                    packet[1] = (byte)0;
-                    packet[2] = (byte)((byte)(index) & 0xFF);
-                    packet[3] = (byte)((byte)(keyMapSelector) & 0xFF);
-                    packet[4] = (byte)((byte)(hostSelector) & 0xFF);
+                    packet[0] = 4;
+                    packet[1] = 0;
+                    packet[2] = (byte)index;
+                    packet[3] = (byte)keyMapSelector;
+                    packet[4] = (byte)hostSelector;
                     serial.Write(packet, 0, packet.Length);
 
                     var recvbuf = new List<byte>();
@@ -197,9 +197,9 @@ namespace FireBird_Config_Tool
                 try
                 {
                     var packet = new byte[3];
-                    packet[0] = (byte)2;
-                    packet[1] = (byte)0;
-                    packet[2] = (byte)((byte)(index) & 0xFF);
+                    packet[0] = 2;
+                    packet[1] = 0;
+                    packet[2] = (byte)index;
                     serial.Write(packet, 0, packet.Length);
 
                     var recvbuf = new List<byte>();
@@ -223,9 +223,9 @@ namespace FireBird_Config_Tool
                 try
                 {
                     var packet = new byte[3];
-                    packet[0] = (byte)2;
-                    packet[1] = (byte)0;
-                    packet[2] = (byte)((byte)(index) & 0xFF);
+                    packet[0] = 2;
+                    packet[1] = 0;
+                    packet[2] = (byte)index;
                     serial.Write(packet, 0, packet.Length);
 
                     var recvbuf = new List<byte>();
@@ -248,7 +248,7 @@ namespace FireBird_Config_Tool
                 var data = new byte[2];
                 // Size, no data to set
                 data[0] = (byte)(data.Length - 1);
-                data[1] = (byte)((byte)(index) & 0xFF);
+                data[1] = (byte)index;
                 serial.Write(data, 0, data.Length);
 
                 // A set with no payload waits 17 ms unless fast_mode is on; every other set waits
@@ -268,8 +268,8 @@ namespace FireBird_Config_Tool
                 // The first byte is the count of bytes that follow, so a one-byte payload gives a
                 // length of 2 and the option index counts in it.
                 packet[0] = (byte)(packet.Length - 1);
-                packet[1] = (byte)((byte)(index) & 0xFF);
-                packet[2] = (byte)data;
+                packet[1] = (byte)index;
+                packet[2] = data;
                 serial.Write(packet, 0, packet.Length);
                 Thread.Sleep(1);
             }
@@ -281,10 +281,10 @@ namespace FireBird_Config_Tool
             {
                 var packet = new byte[5];
                 packet[0] = (byte)(packet.Length - 1);
-                packet[1] = (byte)((byte)(index) & 0xFF);
+                packet[1] = (byte)index;
                 packet[2] = (byte)keyMapSelector;
                 packet[3] = (byte)keyIndex;
-                packet[4] = (byte)data;
+                packet[4] = data;
                 serial.Write(packet, 0, packet.Length);
                 Thread.Sleep(1);
             }
@@ -296,11 +296,11 @@ namespace FireBird_Config_Tool
             {
                 var packet = new byte[6];
                 packet[0] = (byte)(packet.Length - 1);
-                packet[1] = (byte)((byte)(index) & 0xFF);
+                packet[1] = (byte)index;
                 packet[2] = (byte)keyMapSelector;
                 packet[3] = (byte)hostSelector;
                 packet[4] = (byte)keyIndex;
-                packet[5] = (byte)data;
+                packet[5] = data;
                 serial.Write(packet, 0, packet.Length);
                 Thread.Sleep(1);
             }
@@ -314,7 +314,7 @@ namespace FireBird_Config_Tool
                 // BitConverter gives 4 bytes here, filling packet[2..5], so the length byte is 5.
                 var buf = BitConverter.GetBytes(data);
                 packet[0] = (byte)(packet.Length - 1);
-                packet[1] = (byte)((byte)(index) & 0xFF);
+                packet[1] = (byte)index;
                 Array.Copy(buf, 0, packet, 2, buf.Length);
                 serial.Write(packet, 0, packet.Length);
                 Thread.Sleep(1);
@@ -328,7 +328,7 @@ namespace FireBird_Config_Tool
                 var packet = new byte[6];
                 var buf = BitConverter.GetBytes(data);
                 packet[0] = (byte)(packet.Length - 1);
-                packet[1] = (byte)((byte)(index) & 0xFF);
+                packet[1] = (byte)index;
                 Array.Copy(buf, 0, packet, 2, buf.Length);
                 serial.Write(packet, 0, packet.Length);
                 Thread.Sleep(1);
@@ -344,7 +344,7 @@ namespace FireBird_Config_Tool
                 // call catches exceptions, so a closed or null port throws to the caller.
                 var packet = new byte[data.Length + 2];
                 packet[0] = (byte)(packet.Length - 1);
-                packet[1] = (byte)((byte)(index) & 0xFF);
+                packet[1] = (byte)index;
                 Array.Copy(data, 0, packet, 2, data.Length);
                 serial.Write(packet, 0, packet.Length);
                 Thread.Sleep(1);
