@@ -2694,8 +2694,7 @@ namespace FireBird_Config_Tool
 
                 if (name != null)
                 {
-                    var name2 = name;
-                    var comMatch = comregex.Match(name2);
+                    var comMatch = comregex.Match(name);
                     if (comMatch.Success)
                     {
                         var pnpDeviceID = (string)mo.GetPropertyValue("PNPDeviceID");

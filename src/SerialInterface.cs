@@ -489,8 +489,7 @@ namespace FireBird_Config_Tool
                 var name = (string)mo.GetPropertyValue("Name");
                 if (name != null)
                 {
-                    var s = name;
-                    if (re.IsMatch(s))
+                    if (re.IsMatch(name))
                     {
                         var str = (string)mo.GetPropertyValue("PNPDeviceID");
                         if
@@ -500,7 +499,7 @@ namespace FireBird_Config_Tool
                             || str.Contains(@"USB\VID_20D6&PID_A713")
                             || str.Contains(@"USB\VID_1532&PID_0401")
                         )
-                            ar.Add(s);
+                            ar.Add(name);
                     }
                 }
             }
