@@ -2654,7 +2654,7 @@ namespace FireBird_Config_Tool
                             // the system currently lists as serial ports are kept.
                             if (!string.IsNullOrEmpty(portName) && System.IO.Ports.SerialPort.GetPortNames().Contains(portName))
                             {
-                                comports.Add((string)rk5.GetValue("PortName"));
+                                comports.Add(portName);
                             }
                         }
                     }

@@ -404,7 +404,7 @@ namespace FireBird_Config_Tool
                             // Only ports that Windows currently lists count; registry entries for
                             // unplugged devices, or without Device Parameters, are skipped.
                             if (!string.IsNullOrEmpty(portName) && SerialPort.GetPortNames().Contains(portName))
-                                comPorts.Add((string)rk6.GetValue("PortName"));
+                                comPorts.Add(portName);
                         }
                     }
                 }
