@@ -622,10 +622,10 @@ namespace FireBird_Config_Tool
                     var state = controller.GetState();
                     var gp = state.Gamepad;
 
-                    if (((int)gp.RightThumbY & 0xFF) == 0xFF)
+                    if ((gp.RightThumbY & 0xFF) == 0xFF)
                         break;
 
-                    if (((int)gp.RightThumbY & 0xFF) == 0xAA)
+                    if ((gp.RightThumbY & 0xFF) == 0xAA)
                         return;
 
                     System.Threading.Thread.Sleep(1);
@@ -661,7 +661,7 @@ namespace FireBird_Config_Tool
 
                     // lastHigh is only ever 0 or 1, so the expected marker toggles between 0xAA
                     // and 0xAB, and a frame still showing the previous marker is not read twice.
-                    if (((int)gp.RightThumbY & 0xFF) == 0xAA + lastHigh)
+                    if ((gp.RightThumbY & 0xFF) == 0xAA + lastHigh)
                     {
                         // timeoutMs therefore limits the gap between frames, not the length of the
                         // whole reply.
@@ -705,7 +705,7 @@ namespace FireBird_Config_Tool
                     var state = controller.GetState();
                     var gp = state.Gamepad;
 
-                    if (((int)gp.RightThumbY & 0xFF) == 0xFF)
+                    if ((gp.RightThumbY & 0xFF) == 0xFF)
                         break;
 
                     System.Threading.Thread.Sleep(1);
@@ -768,10 +768,10 @@ namespace FireBird_Config_Tool
                         var state = controller.GetState();
                         var gp = state.Gamepad;
 
-                        value = (uint)(((int)gp.LeftThumbX & 0xFF) |
-                                     (((int)gp.LeftThumbY & 0xFF) << 8) |
-                                     (((int)gp.RightThumbX & 0xFF) << 16) |
-                                     (((int)gp.RightThumbY & 0xFF) << 24));
+                        value = (uint)((gp.LeftThumbX & 0xFF) |
+                                     ((gp.LeftThumbY & 0xFF) << 8) |
+                                     ((gp.RightThumbX & 0xFF) << 16) |
+                                     ((gp.RightThumbY & 0xFF) << 24));
                     }
 
                     if (value == expected)
@@ -2836,7 +2836,7 @@ namespace FireBird_Config_Tool
                                         names.Add(libusbId);
 
                                         // Add simple display name
-                                        deviceNames.Add($"{boardName}");
+                                        deviceNames.Add(boardName);
                                     }
                                 }
                             }
