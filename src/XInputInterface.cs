@@ -240,7 +240,7 @@ namespace FireBird_Config_Tool
 
         private static void SendByte(byte data)
         {
-            vibration.LeftMotorSpeed = 170 << 8;
+            vibration.LeftMotorSpeed = MAGIC_PC << 8;
             vibration.RightMotorSpeed = (ushort)(data << 8);
             controller.SetVibration(vibration);
             Wait8ms();
