@@ -52,20 +52,20 @@ namespace FireBird_Config_Tool
             }
             // 最新ツールバージョン取得
             int currentTool = GlobalVar.ToolVersion;
-            string latestFwStr = Util.GetLatestToolVersion();
-            if (string.IsNullOrEmpty(latestFwStr))
+            string latestToolStr = Util.GetLatestToolVersion();
+            if (string.IsNullOrEmpty(latestToolStr))
             {
                 return; // 最新版が取れなかった場合はスキップ
             }
 
             // Tool versions compare as plain integers, e.g. "105" beats 104; non-numeric text ends
             // the check silently.
-            if (!int.TryParse(latestFwStr, out var latestTool))
+            if (!int.TryParse(latestToolStr, out var latestTool))
             {
                 return;
             }
 
-            latestTool = int.Parse(latestFwStr);
+            latestTool = int.Parse(latestToolStr);
             if (latestTool == 0 || latestTool == 0)
             {
                 return;
