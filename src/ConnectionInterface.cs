@@ -12,9 +12,9 @@ namespace FireBird_Config_Tool
     /// <summary>
     /// Static transport layer for the whole tool, with one active connection at a time chosen by
     /// ConnectionMethod. The connection runs over a serial CDC port, a LibUSB bulk endpoint pair,
-    /// an HID device, or the rumble/stick channel of XInput slot one. lock1 serialises Open, Close
-    /// and every GetData/SetData exchange. lock2 serialises whole XInput command and reply
-    /// exchanges. xinputLock guards each single controller read or rumble write.
+    /// an HID device, or the rumble/stick channel of XInput slot one. transportLock serialises
+    /// Open, Close and every GetData/SetData exchange. xinputCommandLock serialises whole XInput
+    /// command and reply exchanges. xinputLock guards each single controller read or rumble write.
     /// </summary>
     public static class ConnectionInterface
     {
@@ -27,14 +27,14 @@ namespace FireBird_Config_Tool
         private static UsbEndpointReader? libusbReader;
         private static UsbEndpointWriter? libusbWriter;
         private static Models.HIDCommunication? hidDevice;
-        private static readonly object lock1 = new object();
-        private static readonly object lock2 = new object();
+        private static readonly object transportLock = new object();
+        private static readonly object xinputCommandLock = new object();
 
         // XInput
         private static SharpDX.XInput.Controller? controller = new SharpDX.XInput.Controller(SharpDX.XInput.UserIndex.One);
         /// <summary>
         /// Held for each single controller read or rumble write. SendCommand and ReceiveCommand
-        /// also hold lock2 for a whole exchange.
+        /// also hold xinputCommandLock for a whole exchange.
         /// </summary>
         private static readonly object xinputLock = new object();
         private static SharpDX.XInput.Gamepad lastGamepad;
@@ -297,7 +297,7 @@ namespace FireBird_Config_Tool
         /// </summary>
         public static void Open(string portName)
         {
-            lock (lock1)
+            lock (transportLock)
             {
                 if (ConnectionMethod == ConnectionMethod.CDC)
                 {
@@ -585,7 +585,7 @@ namespace FireBird_Config_Tool
         /// </summary>
         public static void SendCommand(byte[] command)
         {
-            lock (lock2)
+            lock (xinputCommandLock)
             {
                 // An expired handshake is redone once; if it still fails, the command is dropped
                 // without any report to the caller.
@@ -641,7 +641,7 @@ namespace FireBird_Config_Tool
         /// </summary>
         public static byte[] ReceiveCommand(int timeoutMs = 3000)
         {
-            lock (lock2)
+            lock (xinputCommandLock)
             {
                 if (!XInputAuthenticated())
                 {
@@ -801,7 +801,7 @@ namespace FireBird_Config_Tool
         /// </summary>
         public static void Close()
         {
-            lock (lock1)
+            lock (transportLock)
             {
                 if (ConnectionMethod == ConnectionMethod.CDC)
                 {
@@ -891,8 +891,8 @@ namespace FireBird_Config_Tool
         }
 
         /// <summary>
-        /// Runs without lock1. For LibUSB and HID, a detected disconnect also closes and nulls the
-        /// handles, so this call changes state.
+        /// Runs without transportLock. For LibUSB and HID, a detected disconnect also closes and
+        /// nulls the handles, so this call changes state.
         /// </summary>
         public static bool Connected()
         {
@@ -1078,7 +1078,7 @@ namespace FireBird_Config_Tool
         /// </summary>
         public static uint? TryGetFirmwareVersionLegacyFirst(int legacyTimeoutMs)
         {
-            // Runs without lock1. The version is the first four payload bytes read through
+            // Runs without transportLock. The version is the first four payload bytes read through
             // BitConverter, and a shorter reply counts as failure. The modern attempt always gets
             // a fixed 1000 ms whatever legacyTimeoutMs is, and any exception gives null.
             try
@@ -1446,7 +1446,7 @@ namespace FireBird_Config_Tool
         /// </summary>
         public static byte[]? GetData(FireBirdOption index)
         {
-            lock (lock1)
+            lock (transportLock)
             {
                 try
                 {
@@ -1603,7 +1603,7 @@ namespace FireBird_Config_Tool
         /// </summary>
         public static byte[]? GetData(FireBirdOption index, int keyMapSelector)
         {
-            lock (lock1)
+            lock (transportLock)
             {
                 try
                 {
@@ -1735,7 +1735,7 @@ namespace FireBird_Config_Tool
         /// </summary>
         public static byte[]? GetData(FireBirdOption index, int keyMapSelector, int hostSelector)
         {
-            lock (lock1)
+            lock (transportLock)
             {
                 try
                 {
@@ -1868,7 +1868,7 @@ namespace FireBird_Config_Tool
         /// </summary>
         public static uint[]? GetDataUInt32(FireBirdOption index)
         {
-            lock (lock1)
+            lock (transportLock)
             {
                 if (ConnectionMethod == ConnectionMethod.CDC)
                 {
@@ -1993,7 +1993,7 @@ namespace FireBird_Config_Tool
         /// </summary>
         public static float[]? GetDataFloat(FireBirdOption index)
         {
-            lock (lock1)
+            lock (transportLock)
             {
                 try
                 {
@@ -2129,7 +2129,7 @@ namespace FireBird_Config_Tool
         /// </summary>
         public static void SetData(FireBirdOption index)
         {
-            lock (lock1)
+            lock (transportLock)
             {
                 if (ConnectionMethod == ConnectionMethod.CDC)
                 {
@@ -2203,7 +2203,7 @@ namespace FireBird_Config_Tool
         /// </summary>
         public static void SetData(FireBirdOption index, byte data)
         {
-            lock (lock1)
+            lock (transportLock)
             {
                 if (!Connected())
                     return;
@@ -2264,7 +2264,7 @@ namespace FireBird_Config_Tool
         /// </summary>
         public static void SetData(FireBirdOption index, int keyMapSelector, int keyIndex, byte data)
         {
-            lock (lock1)
+            lock (transportLock)
             {
                 if (ConnectionMethod == ConnectionMethod.CDC)
                 {
@@ -2330,7 +2330,7 @@ namespace FireBird_Config_Tool
         /// </summary>
         public static void SetData(FireBirdOption index, int keyMapSelector, int hostSelector, int keyIndex, byte data)
         {
-            lock (lock1)
+            lock (transportLock)
             {
                 if (ConnectionMethod == ConnectionMethod.CDC)
                 {
@@ -2400,7 +2400,7 @@ namespace FireBird_Config_Tool
         /// </summary>
         public static void SetData(FireBirdOption index, uint data)
         {
-            lock (lock1)
+            lock (transportLock)
             {
                 if (ConnectionMethod == ConnectionMethod.CDC)
                 {
@@ -2462,7 +2462,7 @@ namespace FireBird_Config_Tool
         /// </summary>
         public static void SetData(FireBirdOption index, float data)
         {
-            lock (lock1)
+            lock (transportLock)
             {
                 if (ConnectionMethod == ConnectionMethod.CDC)
                 {
@@ -2524,7 +2524,7 @@ namespace FireBird_Config_Tool
         /// </summary>
         public static void SetData(FireBirdOption index, byte[] data)
         {
-            lock (lock1)
+            lock (transportLock)
             {
                 if (ConnectionMethod == ConnectionMethod.CDC)
                 {
@@ -2596,7 +2596,7 @@ namespace FireBird_Config_Tool
 
         /// <summary>
         /// Packs each uint as four bytes into one bulk write. At most 63 values fit the one-byte
-        /// length (63 × 4 + 1 = 253). lock1 is taken only inside SetData(index, byte[]).
+        /// length (63 × 4 + 1 = 253). transportLock is taken only inside SetData(index, byte[]).
         /// </summary>
         public static void SetData(FireBirdOption index, uint[] data)
         {

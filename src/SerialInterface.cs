@@ -11,18 +11,18 @@ using System.Threading;
 namespace FireBird_Config_Tool
 {
     /// <summary>
-    /// All access to one shared port goes through lock1, so only one request or reply exchange is
-    /// on the wire at a time.
+    /// All access to one shared port goes through portLock, so only one request or reply exchange
+    /// is on the wire at a time.
     /// </summary>
     public static class SerialInterface
     {
         public static bool fast_mode;
         static SerialPort serial;
-        static readonly object lock1;
+        static readonly object portLock;
 
         static SerialInterface()
         {
-            lock1 = new object();
+            portLock = new object();
         }
 
         /// <summary>
@@ -31,7 +31,7 @@ namespace FireBird_Config_Tool
         /// </summary>
         public static void Open(string portName)
         {
-            lock (lock1)
+            lock (portLock)
             {
                 try
                 {
@@ -62,7 +62,7 @@ namespace FireBird_Config_Tool
 
         public static void Close()
         {
-            lock (lock1)
+            lock (portLock)
             {
                 try
                 {
@@ -81,7 +81,7 @@ namespace FireBird_Config_Tool
         }
 
         /// <summary>
-        /// Reads without lock1, so the answer can be stale while another thread is opening or
+        /// Reads without portLock, so the answer can be stale while another thread is opening or
         /// closing.
         /// </summary>
         public static bool Connected()
@@ -110,7 +110,7 @@ namespace FireBird_Config_Tool
 
         public static byte[] GetData(FireBirdOption index)
         {
-            lock (lock1)
+            lock (portLock)
             {
                 try
                 {
@@ -139,7 +139,7 @@ namespace FireBird_Config_Tool
 
         public static byte[] GetData(FireBirdOption index, int keyMapSelector)
         {
-            lock (lock1)
+            lock (portLock)
             {
                 try
                 {
@@ -165,7 +165,7 @@ namespace FireBird_Config_Tool
 
         public static byte[] GetData(FireBirdOption index, int keyMapSelector, int hostSelector)
         {
-            lock (lock1)
+            lock (portLock)
             {
                 try
                 {
@@ -192,7 +192,7 @@ namespace FireBird_Config_Tool
 
         public static uint[] GetDataUInt32(FireBirdOption index)
         {
-            lock (lock1)
+            lock (portLock)
             {
                 try
                 {
@@ -218,7 +218,7 @@ namespace FireBird_Config_Tool
 
         public static float[] GetDataFloat(FireBirdOption index)
         {
-            lock (lock1)
+            lock (portLock)
             {
                 try
                 {
@@ -243,7 +243,7 @@ namespace FireBird_Config_Tool
 
         public static void SetData(FireBirdOption index)
         {
-            lock (lock1)
+            lock (portLock)
             {
                 var data = new byte[2];
                 // Size, no data to set
@@ -262,7 +262,7 @@ namespace FireBird_Config_Tool
 
         public static void SetData(FireBirdOption index, byte data)
         {
-            lock (lock1)
+            lock (portLock)
             {
                 var packet = new byte[3];
                 // The first byte is the count of bytes that follow, so a one-byte payload gives a
@@ -277,7 +277,7 @@ namespace FireBird_Config_Tool
 
         public static void SetData(FireBirdOption index, int keyMapSelector, int keyIndex, byte data)
         {
-            lock (lock1)
+            lock (portLock)
             {
                 var packet = new byte[5];
                 packet[0] = (byte)(packet.Length - 1);
@@ -292,7 +292,7 @@ namespace FireBird_Config_Tool
 
         public static void SetData(FireBirdOption index, int keyMapSelector, int hostSelector, int keyIndex, byte data)
         {
-            lock (lock1)
+            lock (portLock)
             {
                 var packet = new byte[6];
                 packet[0] = (byte)(packet.Length - 1);
@@ -308,7 +308,7 @@ namespace FireBird_Config_Tool
 
         public static void SetData(FireBirdOption index, uint data)
         {
-            lock (lock1)
+            lock (portLock)
             {
                 var packet = new byte[6];
                 // BitConverter gives 4 bytes here, filling packet[2..5], so the length byte is 5.
@@ -323,7 +323,7 @@ namespace FireBird_Config_Tool
 
         public static void SetData(FireBirdOption index, float data)
         {
-            lock (lock1)
+            lock (portLock)
             {
                 var packet = new byte[6];
                 var buf = BitConverter.GetBytes(data);
@@ -337,7 +337,7 @@ namespace FireBird_Config_Tool
 
         public static void SetData(FireBirdOption index, byte[] data)
         {
-            lock (lock1)
+            lock (portLock)
             {
                 // The length byte holds data.Length + 1, so anything over 254 payload bytes wraps
                 // on the cast and the device reads the wrong frame length. Unlike GetData, no set
