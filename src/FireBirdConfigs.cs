@@ -1186,20 +1186,20 @@ namespace FireBird_Config_Tool
                                 // On platform 3 only host slots 0, 6 and 7 are read; the other
                                 // slots keep whatever they held before.
                                 if (platform == 3 && !(j == 0 || j == 6 || j == 7)) continue;
-                                var _t = ConnectionInterface.GetData(FireBirdOption.KeyMapsSetter, i, j);
+                                var keyMap = ConnectionInterface.GetData(FireBirdOption.KeyMapsSetter, i, j);
                                 // A null reply leaves the slot as it was. A non-null reply
                                 // replaces the slot's array, so its length follows the reply
                                 // rather than the 32 bytes set in the constructor. UpdateKeyMapsV2
                                 // indexes into that array.
-                                if (_t != null) button_remap2[i][j] = _t;
+                                if (keyMap != null) button_remap2[i][j] = keyMap;
                             }
 
                             // 32*16+8 is 520. Below that, slot 5 is reset to 32 zero bytes on
                             // every key map reload instead of being read.
                             if (firmware_version >= 32*16 + 8)
                             {
-                                var _t2 = ConnectionInterface.GetData(FireBirdOption.KeyMapsSetter2, i);
-                                if (_t2 != null) button_remap2[i][5] = _t2;
+                                var keyMap2 = ConnectionInterface.GetData(FireBirdOption.KeyMapsSetter2, i);
+                                if (keyMap2 != null) button_remap2[i][5] = keyMap2;
                             }
                             else
                             {
