@@ -428,11 +428,11 @@ namespace FireBird_Config_Tool
 
                         // Setting configuration 1 and claiming interface 0 apply only when the
                         // handle implements IUsbDevice. Close releases interface 0 to match.
-                        var device2 = libusbDevice as IUsbDevice;
-                        if (device2 != null)
+                        var wholeUsbDevice = libusbDevice as IUsbDevice;
+                        if (wholeUsbDevice != null)
                         {
-                            device2.SetConfiguration(1);
-                            device2.ClaimInterface(0);
+                            wholeUsbDevice.SetConfiguration(1);
+                            wholeUsbDevice.ClaimInterface(0);
                         }
 
                         // Both directions use endpoint number 4, and every LibUSB exchange goes
