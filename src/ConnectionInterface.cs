@@ -1094,9 +1094,9 @@ namespace FireBird_Config_Tool
                         return BitConverter.ToUInt32(data, 0);
 
                     // Fallback to modern protocol with shorter grace window
-                    var data2 = TryGetDataModernCdc(FireBirdOption.FirmWareVersion, 1000);
-                    if (data2 != null && data2.Length >= 4)
-                        return BitConverter.ToUInt32(data2, 0);
+                    var modernData = TryGetDataModernCdc(FireBirdOption.FirmWareVersion, 1000);
+                    if (modernData != null && modernData.Length >= 4)
+                        return BitConverter.ToUInt32(modernData, 0);
                     return null;
                 }
                 else if (ConnectionMethod == ConnectionMethod.XInput)
@@ -1113,9 +1113,9 @@ namespace FireBird_Config_Tool
                     if (data != null && data.Length >= 4)
                         return BitConverter.ToUInt32(data, 0);
 
-                    var data2 = TryGetDataModernLibUsb(FireBirdOption.FirmWareVersion, 1000);
-                    if (data2 != null && data2.Length >= 4)
-                        return BitConverter.ToUInt32(data2, 0);
+                    var modernData = TryGetDataModernLibUsb(FireBirdOption.FirmWareVersion, 1000);
+                    if (modernData != null && modernData.Length >= 4)
+                        return BitConverter.ToUInt32(modernData, 0);
                     return null;
                 }
                 else if (ConnectionMethod == ConnectionMethod.HID)
@@ -1124,9 +1124,9 @@ namespace FireBird_Config_Tool
                     if (data != null && data.Length >= 4)
                         return BitConverter.ToUInt32(data, 0);
 
-                    var data2 = TryGetDataModernHid(FireBirdOption.FirmWareVersion, 1000);
-                    if (data2 != null && data2.Length >= 4)
-                        return BitConverter.ToUInt32(data2, 0);
+                    var modernData = TryGetDataModernHid(FireBirdOption.FirmWareVersion, 1000);
+                    if (modernData != null && modernData.Length >= 4)
+                        return BitConverter.ToUInt32(modernData, 0);
                     return null;
                 }
 
