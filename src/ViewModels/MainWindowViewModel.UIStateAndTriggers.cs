@@ -127,7 +127,7 @@ using System.Windows;
             {
                 // Corrected values are kept to 0-4095. The percent, distance label and brush are
                 // derived from this value, so they are refreshed with it.
-                int clamped = ClampInt(value, 0, 4095);
+                int clamped = ClampInt(value, 0, (int)TriggerRawMaxValue);
                 if (_lTriggerCorrectedValue == clamped)
                 {
                     return;
@@ -146,7 +146,7 @@ using System.Windows;
             get { return _rTriggerCorrectedValue; }
             set
             {
-                int clamped = ClampInt(value, 0, 4095);
+                int clamped = ClampInt(value, 0, (int)TriggerRawMaxValue);
                 if (_rTriggerCorrectedValue == clamped)
                 {
                     return;
@@ -243,13 +243,13 @@ using System.Windows;
         {
             // A stored value below 0.05 mm shows as 0.05, the same minimum SetRapidDistance
             // writes.
-            get { return Math.Max(ConvertConfigRawToDisplayMm(ReadRapidDistanceRaw(TriggerSlot.Left, RapidDistanceKind.DownSensitivity)), 0.05); }
+            get { return Math.Max(ConvertConfigRawToDisplayMm(ReadRapidDistanceRaw(TriggerSlot.Left, RapidDistanceKind.DownSensitivity)), RapidSensitivityMinMm); }
             set { SetRapidDistance(TriggerSlot.Left, RapidDistanceKind.DownSensitivity, value); }
         }
 
         public double RapidLTriggerUpSensitivityMm
         {
-            get { return Math.Max(ConvertConfigRawToDisplayMm(ReadRapidDistanceRaw(TriggerSlot.Left, RapidDistanceKind.UpSensitivity)), 0.05); }
+            get { return Math.Max(ConvertConfigRawToDisplayMm(ReadRapidDistanceRaw(TriggerSlot.Left, RapidDistanceKind.UpSensitivity)), RapidSensitivityMinMm); }
             set { SetRapidDistance(TriggerSlot.Left, RapidDistanceKind.UpSensitivity, value); }
         }
 
@@ -267,13 +267,13 @@ using System.Windows;
 
         public double RapidRTriggerDownSensitivityMm
         {
-            get { return Math.Max(ConvertConfigRawToDisplayMm(ReadRapidDistanceRaw(TriggerSlot.Right, RapidDistanceKind.DownSensitivity)), 0.05); }
+            get { return Math.Max(ConvertConfigRawToDisplayMm(ReadRapidDistanceRaw(TriggerSlot.Right, RapidDistanceKind.DownSensitivity)), RapidSensitivityMinMm); }
             set { SetRapidDistance(TriggerSlot.Right, RapidDistanceKind.DownSensitivity, value); }
         }
 
         public double RapidRTriggerUpSensitivityMm
         {
-            get { return Math.Max(ConvertConfigRawToDisplayMm(ReadRapidDistanceRaw(TriggerSlot.Right, RapidDistanceKind.UpSensitivity)), 0.05); }
+            get { return Math.Max(ConvertConfigRawToDisplayMm(ReadRapidDistanceRaw(TriggerSlot.Right, RapidDistanceKind.UpSensitivity)), RapidSensitivityMinMm); }
             set { SetRapidDistance(TriggerSlot.Right, RapidDistanceKind.UpSensitivity, value); }
         }
 
@@ -352,7 +352,7 @@ using System.Windows;
                 // 65535 is the "no sample yet" value set by ResetCalibrationRange. A run whose
                 // only samples were 65535 is also reported as no input, and the stored range stays
                 // unchanged.
-                if (apply && _lTriggerCalibrationMin != 65535)
+                if (apply && _lTriggerCalibrationMin != ushort.MaxValue)
                 {
                     LTriggerMin = _lTriggerCalibrationMin;
                     LTriggerMax = _lTriggerCalibrationMax;
@@ -375,7 +375,7 @@ using System.Windows;
                 }
 
                 RTriggerCalibrationRunning = false;
-                if (apply && _rTriggerCalibrationMin != 65535)
+                if (apply && _rTriggerCalibrationMin != ushort.MaxValue)
                 {
                     RTriggerMin = _rTriggerCalibrationMin;
                     RTriggerMax = _rTriggerCalibrationMax;
@@ -506,7 +506,7 @@ using System.Windows;
             // therefore shows as 0.05.
             if (kind == RapidDistanceKind.DownSensitivity || kind == RapidDistanceKind.UpSensitivity)
             {
-                mm = Math.Max(mm, 0.05);
+                mm = Math.Max(mm, RapidSensitivityMinMm);
             }
 
             ushort raw = ConvertDisplayMmToConfigRaw(mm);
@@ -742,7 +742,7 @@ using System.Windows;
         {
             double unitMm = GetTriggerDistanceUnit();
             double rawMm = raw * unitMm;
-            double aligned = Math.Floor((rawMm + 1e-6) / 0.05) * 0.05;
+            double aligned = Math.Floor((rawMm + 1e-6) / TriggerDisplayStepMm) * TriggerDisplayStepMm;
             if (aligned < 0.0)
             {
                 aligned = 0.0;
@@ -768,7 +768,7 @@ using System.Windows;
             double maxMm = TriggerRangeSteps * unitMm;
             mm = ClampDouble(mm, 0.0, maxMm);
 
-            double aligned = Math.Floor((mm + 1e-6) / 0.05) * 0.05;
+            double aligned = Math.Floor((mm + 1e-6) / TriggerDisplayStepMm) * TriggerDisplayStepMm;
             if (aligned <= 0.0)
             {
                 return 0;
