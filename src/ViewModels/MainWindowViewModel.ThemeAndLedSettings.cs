@@ -136,7 +136,7 @@ namespace FireBird_Config_Tool.ViewModels
         /// </summary>
         public bool PlayerLedMode {
             get {
-                return this.FireBirdConfigs.player_led_mode == (byte)0x00;
+                return this.FireBirdConfigs.player_led_mode == 0x00;
             }
             set{
                 // Equal values return early. This keeps a repeated binding write from sending the
@@ -293,7 +293,7 @@ namespace FireBird_Config_Tool.ViewModels
         /// </summary>
         public bool BreathingRandom {
             get {
-                return this.FireBirdConfigs.breathing_random == (byte)0x01;
+                return this.FireBirdConfigs.breathing_random == 0x01;
             }
             set{
                 if (this.FireBirdConfigs.breathing_random == ((value) ? (byte)0x01 : (byte)0x00)) return;
@@ -458,7 +458,7 @@ namespace FireBird_Config_Tool.ViewModels
         /// </summary>
         public bool ReactiveRandom {
             get {
-                return this.FireBirdConfigs.reactive_random == (byte)0x01;
+                return this.FireBirdConfigs.reactive_random == 0x01;
             }
             set{
                 if (this.FireBirdConfigs.reactive_random == (value ? (byte)0x01 : (byte)0x00)) return;

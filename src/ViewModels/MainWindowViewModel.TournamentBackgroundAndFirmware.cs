@@ -197,7 +197,7 @@ public partial class MainWindowViewModel : ViewModel
 		}
 		set
 		{
-			if ((int)FireBirdConfigs.tournament_toggle_enable != value)
+			if (FireBirdConfigs.tournament_toggle_enable != value)
 			{
 				FireBirdConfigs.tournament_toggle_enable = (byte)value;
 				if (GlobalVar.EnabledConfigUpdate)
@@ -250,7 +250,7 @@ public partial class MainWindowViewModel : ViewModel
 		}
 		set
 		{
-			if ((int)FireBirdConfigs.tournament_enable != value)
+			if (FireBirdConfigs.tournament_enable != value)
 			{
 				FireBirdConfigs.tournament_enable = (byte)value;
 				if (GlobalVar.EnabledConfigUpdate)
@@ -617,7 +617,7 @@ public partial class MainWindowViewModel : ViewModel
 			{
 				// Focus is read on the UI thread on every pass. lastFocus is set after the sleep,
 				// so the next pass can see a false-to-true change.
-				Application.Current.Dispatcher.Invoke((Action)delegate
+				Application.Current.Dispatcher.Invoke(delegate
 				{
 					focus = Win32Support.WindowsSupport.Focus;
 				});
@@ -738,7 +738,7 @@ public partial class MainWindowViewModel : ViewModel
 
 	private bool ShowV3UpdateConfirmation()
 	{
-		var owner = (Window)FireBird_Config_Tool.Models.GlobalVar.Main;
+		var owner = FireBird_Config_Tool.Models.GlobalVar.Main;
 		var dialog = new FireBird_Config_Tool.Views.UpdateFwV3CheckWindow
 		{
 			Owner = owner,
