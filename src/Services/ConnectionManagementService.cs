@@ -520,11 +520,8 @@ namespace FireBird_Config_Tool.Services
 
             ControllerDisconnectPhase = 3;
 
-            Stopwatch stopWatch = new Stopwatch();
-            stopWatch.Start();
             ConnectionInterface.Close();
 
-            stopWatch.Restart();
             // This runs on the UI thread because it touches controls. Items[0] must be a
             // ListBoxItem.
             Application.Current.Dispatcher.Invoke(() =>
@@ -532,12 +529,10 @@ namespace FireBird_Config_Tool.Services
                 (GlobalVar.Main.NaviView.Items[0] as System.Windows.Controls.ListBoxItem)!.IsSelected = true;
                 GlobalVar.Main.UpdatePages();
             });
-            stopWatch.Restart();
 
             ControllerConnecting = false;
             ControllerConnected = false;
             CDCDeviceLoad();
-            stopWatch.Restart();
             GlobalVar.Main?.MWVM?.ComponentRefresh();
             // The phase returns to 0 only after the list is rebuilt, so no connect can start
             // against the old port list.

@@ -63,8 +63,7 @@ namespace FireBird_Config_Tool.Services
             {
                 if (GlobalVar.Main?.MWVM?.ControllerConnected != true)
                     return false;
-                var device = GlobalVar.Main;
-                if ((device?.MWVM?.IsBrowserToolOnly ?? false) == true)
+                if (GlobalVar.Main?.MWVM?.IsBrowserToolOnly ?? false)
                     return false;
                 return GlobalVar.Main?.MWVM?.FireBirdConfigs != null && GlobalVar.Main.MWVM.FireBirdConfigs.firmware_version >= GlobalVar.FwVersion;
             }

@@ -104,17 +104,15 @@ namespace FireBird_Config_Tool.Services
             var root = LoadWithFallback(langCode);
             // Gyro and PC fall back to the platform's "All" list; the Common lists have no
             // fallback.
-            var arr = Get(root, isDs4 ? "DS4" : "NSPro", "Gyro")
-                      ?? Get(root, isDs4 ? "DS4" : "NSPro", "All");
-            return arr;
+            return Get(root, isDs4 ? "DS4" : "NSPro", "Gyro")
+                   ?? Get(root, isDs4 ? "DS4" : "NSPro", "All");
         }
 
         public string[] GetKeyNamesPC(string langCode, bool isDs4)
         {
             var root = LoadWithFallback(langCode);
-            var arr = Get(root, isDs4 ? "DS4" : "NSPro", "PC")
-                      ?? Get(root, isDs4 ? "DS4" : "NSPro", "All");
-            return arr;
+            return Get(root, isDs4 ? "DS4" : "NSPro", "PC")
+                   ?? Get(root, isDs4 ? "DS4" : "NSPro", "All");
         }
 
         public string[] GetKeyNamesFC(string langCode)

@@ -44,11 +44,10 @@ namespace FireBird_Config_Tool.ViewModels
             if (_keyMapBuffer[index] != currentValue || langBuffer != currentLangBuffer ||
                 platformBuffer != currentPlatformBuffer)
             {
-                var newValue = currentValue;
                 // The temporary value only has to differ from the real one: a new value of 0
                 // passes through 1, and any other value passes through 0. KeyMapSet drops 255, so
                 // 255 stays as it is.
-                var tmpValue = (newValue == 0) ? 1 : (newValue == 255) ? 255 : 0;
+                var tmpValue = (currentValue == 0) ? 1 : (currentValue == 255) ? 255 : 0;
                 // The flag is saved and restored, not set back to true. Both writes below happen
                 // with it cleared, and a caller that had it off keeps it off.
                 var tmp = GlobalVar.EnabledConfigUpdate;
@@ -95,41 +94,41 @@ namespace FireBird_Config_Tool.ViewModels
                 // switch would keep the temporary value or never receive it.
                 switch (index)
                 {
-                    case 1: KeyMapB = newValue; break;
-                    case 2: KeyMapX = newValue; break;
-                    case 3: KeyMapY = newValue; break;
-                    case 8: KeyMapL = newValue; break;
-                    case 9: KeyMapR = newValue; break;
-                    case 10: KeyMapZL = newValue; break;
-                    case 11: KeyMapZR = newValue; break;
-                    case 4: KeyMapDUp = newValue; break;
-                    case 5: KeyMapDDown = newValue; break;
-                    case 6: KeyMapDLeft = newValue; break;
-                    case 7: KeyMapDRight = newValue; break;
-                    case 12: KeyMapPlus = newValue; break;
-                    case 13: KeyMapMinus = newValue; break;
-                    case 14: KeyMapHome = newValue; break;
-                    case 15: KeyMapCapture = newValue; break;
-                    case 16: KeyMapLS = newValue; break;
-                    case 17: KeyMapRS = newValue; break;
-                    case 18: KeyMapAnalogLUp = newValue; break;
-                    case 19: KeyMapAnalogLDown = newValue; break;
-                    case 20: KeyMapAnalogLLeft = newValue; break;
-                    case 21: KeyMapAnalogLRight = newValue; break;
-                    case 22: KeyMapAnalogRUp = newValue; break;
-                    case 23: KeyMapAnalogRDown = newValue; break;
-                    case 24: KeyMapAnalogRLeft = newValue; break;
-                    case 25: KeyMapAnalogRRight = newValue; break;
-                    case 26: KeyMapExButton1 = newValue; break;
-                    case 27: KeyMapExButton2 = newValue; break;
-                    case 28: KeyMapExButton3 = newValue; break;
-                    case 29: KeyMapExButton4 = newValue; break;
+                    case 1: KeyMapB = currentValue; break;
+                    case 2: KeyMapX = currentValue; break;
+                    case 3: KeyMapY = currentValue; break;
+                    case 8: KeyMapL = currentValue; break;
+                    case 9: KeyMapR = currentValue; break;
+                    case 10: KeyMapZL = currentValue; break;
+                    case 11: KeyMapZR = currentValue; break;
+                    case 4: KeyMapDUp = currentValue; break;
+                    case 5: KeyMapDDown = currentValue; break;
+                    case 6: KeyMapDLeft = currentValue; break;
+                    case 7: KeyMapDRight = currentValue; break;
+                    case 12: KeyMapPlus = currentValue; break;
+                    case 13: KeyMapMinus = currentValue; break;
+                    case 14: KeyMapHome = currentValue; break;
+                    case 15: KeyMapCapture = currentValue; break;
+                    case 16: KeyMapLS = currentValue; break;
+                    case 17: KeyMapRS = currentValue; break;
+                    case 18: KeyMapAnalogLUp = currentValue; break;
+                    case 19: KeyMapAnalogLDown = currentValue; break;
+                    case 20: KeyMapAnalogLLeft = currentValue; break;
+                    case 21: KeyMapAnalogLRight = currentValue; break;
+                    case 22: KeyMapAnalogRUp = currentValue; break;
+                    case 23: KeyMapAnalogRDown = currentValue; break;
+                    case 24: KeyMapAnalogRLeft = currentValue; break;
+                    case 25: KeyMapAnalogRRight = currentValue; break;
+                    case 26: KeyMapExButton1 = currentValue; break;
+                    case 27: KeyMapExButton2 = currentValue; break;
+                    case 28: KeyMapExButton3 = currentValue; break;
+                    case 29: KeyMapExButton4 = currentValue; break;
                 }
                 RaisePropertyChanged(propertyName);
 
                 // The buffer is updated only after both notices, so the comparison above always
                 // sees the state from before this call.
-                _keyMapBuffer[index] = newValue;
+                _keyMapBuffer[index] = currentValue;
                 GlobalVar.EnabledConfigUpdate = tmp;
             }
             else

@@ -470,14 +470,10 @@ namespace FireBird_Config_Tool.ViewModels
                 stickLY = ((stickValue[0] >> 16) & 0xFFFF);
                 stickRX = (stickValue[1] & 0xFFFF);
                 stickRY = ((stickValue[1] >> 16) & 0xFFFF);
-                uint hallLx = (stickValue[2] & 0xFFFF);
-                uint hallLy = ((stickValue[2] >> 16) & 0xFFFF);
-                uint hallRx = (stickValue[3] & 0xFFFF);
-                uint hallRy = ((stickValue[3] >> 16) & 0xFFFF);
-                _hallSensorLX = hallLx;
-                _hallSensorLY = hallLy;
-                _hallSensorRX = hallRx;
-                _hallSensorRY = hallRy;
+                _hallSensorLX = (stickValue[2] & 0xFFFF);
+                _hallSensorLY = ((stickValue[2] >> 16) & 0xFFFF);
+                _hallSensorRX = (stickValue[3] & 0xFFFF);
+                _hallSensorRY = ((stickValue[3] >> 16) & 0xFFFF);
 
                 // Shifting right by 4 turns the 16-bit reading into a 12-bit value from 0 to 4095
                 // with its centre at 2048. For example, 32768 >> 4 = 2048.
