@@ -132,11 +132,11 @@ namespace FireBird_Config_Tool.Services
             {
                 if (GlobalVar.Main?.MWVM?.FireBirdConfigs == null) return;
                 var configs = GlobalVar.Main.MWVM.FireBirdConfigs;
-                int tmp = value;
-                if (tmp > 0) tmp++;
-                if (configs.sw_usb_mode != tmp)
+                int storedMode = value;
+                if (storedMode > 0) storedMode++;
+                if (configs.sw_usb_mode != storedMode)
                 {
-                    configs.sw_usb_mode = (byte)tmp;
+                    configs.sw_usb_mode = (byte)storedMode;
                     if (GlobalVar.EnabledConfigUpdate)
                         configs.UpdateSwUsbMode();
                     OnPropertyChanged("SwDeviceMode");
@@ -291,9 +291,9 @@ namespace FireBird_Config_Tool.Services
                     ConnectionInterface.ConnectionMethod = ConnectionMethod.LibUSB;
                     // An entry "LibUSB:x:y" opens "x:y". Fields past the third are dropped, and
                     // fewer than three opens with an empty string.
-                    string[] _split = _cdcPorts[index].Split(':');
-                    if (_split.Length >= 3)
-                        ConnectionInterface.Open(_split[1] + ":" + _split[2]);
+                    string[] parts = _cdcPorts[index].Split(':');
+                    if (parts.Length >= 3)
+                        ConnectionInterface.Open(parts[1] + ":" + parts[2]);
                     else
                         ConnectionInterface.Open("");
 
@@ -339,8 +339,8 @@ namespace FireBird_Config_Tool.Services
             ControllerDisconnectPhase = 1;
 
             IsBrowserToolOnly = false;
-            int _t = Environment.TickCount + 5000;
-            while (ControllerDisconnectPhase == 1 && Environment.TickCount < _t)
+            int deadline = Environment.TickCount + 5000;
+            while (ControllerDisconnectPhase == 1 && Environment.TickCount < deadline)
                 System.Threading.Thread.Sleep(100);
             ControllerDisconnectPhase = 3;
 
@@ -427,42 +427,42 @@ namespace FireBird_Config_Tool.Services
         {
             string selectedText = DeviceListComboBox_Text;
 
-            string[] _ports = ConnectionInterface.GetPortNames();
-            string[] _names = ConnectionInterface.GetDeviceNames();
+            string[] ports = ConnectionInterface.GetPortNames();
+            string[] names = ConnectionInterface.GetDeviceNames();
 
-            if (_ports.Length != _names.Length)
+            if (ports.Length != names.Length)
                 return;
 
-            string[] _strList = new string[_ports.Length];
-            for (int i = 0; i < _strList.Length; i++)
+            string[] items = new string[ports.Length];
+            for (int i = 0; i < items.Length; i++)
             {
-                if (_ports[i] == "XInput")
+                if (ports[i] == "XInput")
                 {
-                    _strList[i] = _names[i];
+                    items[i] = names[i];
                 }
-                else if (_ports[i].StartsWith("LibUSB:"))
+                else if (ports[i].StartsWith("LibUSB:"))
                 {
-                    _strList[i] = _names[i];
+                    items[i] = names[i];
                 }
                 else
                 {
                     // Serial entries show their port, for example "name(COM3)". XInput and LibUSB
                     // entries show the name only.
-                    _strList[i] = _names[i] + "(" + _ports[i] + ")";
+                    items[i] = names[i] + "(" + ports[i] + ")";
                 }
             }
 
             // Both arrays are replaced together so a combo index maps to the same port. An empty
             // result leaves the index unchanged; CDCConnect's bounds check then rejects it.
-            _cdcItems = _strList;
-            _cdcPorts = _ports;
+            _cdcItems = items;
+            _cdcPorts = ports;
             OnPropertyChanged("CDCItems");
 
-            if (_strList.Length != 0)
+            if (items.Length != 0)
             {
-                if (_strList.Contains(selectedText))
+                if (items.Contains(selectedText))
                 {
-                    DeviceListComboBox_SelectedIndex = Array.IndexOf(_strList, selectedText);
+                    DeviceListComboBox_SelectedIndex = Array.IndexOf(items, selectedText);
                 }
                 else
                 {

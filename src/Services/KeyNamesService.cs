@@ -85,8 +85,8 @@ namespace FireBird_Config_Tool.Services
             var root = Load(norm);
             if (root != null) return root;
             // A code without a dash splits into itself, so that file is loaded a second time.
-            var dash = norm.Split('-');
-            root = Load(dash[0]);
+            var parts = norm.Split('-');
+            root = Load(parts[0]);
             if (root != null) return root;
             return Load("en");
         }

@@ -50,7 +50,7 @@ namespace FireBird_Config_Tool.ViewModels
                 var tmpValue = (currentValue == 0) ? 1 : (currentValue == 255) ? 255 : 0;
                 // The flag is saved and restored, not set back to true. Both writes below happen
                 // with it cleared, and a caller that had it off keeps it off.
-                var tmp = GlobalVar.EnabledConfigUpdate;
+                var priorUpdateFlag = GlobalVar.EnabledConfigUpdate;
                 GlobalVar.EnabledConfigUpdate = false;
 
                 // Only indices 1 to 29 map to a property. Any other index in range changes no
@@ -129,7 +129,7 @@ namespace FireBird_Config_Tool.ViewModels
                 // The buffer is updated only after both notices, so the comparison above always
                 // sees the state from before this call.
                 _keyMapBuffer[index] = currentValue;
-                GlobalVar.EnabledConfigUpdate = tmp;
+                GlobalVar.EnabledConfigUpdate = priorUpdateFlag;
             }
             else
             {

@@ -85,10 +85,10 @@ public partial class MainWindowViewModel : ViewModel
 		{
 			// Kept within 0..100. The processed percent, label and brush depend on this value, so
 			// they are raised with it.
-			int num = ClampInt(value, 0, 100);
-			if (_ltdistance != num)
+			int clamped = ClampInt(value, 0, 100);
+			if (_ltdistance != clamped)
 			{
-				_ltdistance = num;
+				_ltdistance = clamped;
 				RaisePropertyChanged("LTriggerDistance");
 				RaisePropertyChanged("LTriggerProcessedPercent");
 				RaisePropertyChanged("LTriggerProcessedDistanceLabel");
@@ -129,10 +129,10 @@ public partial class MainWindowViewModel : ViewModel
 		}
 		set
 		{
-			int num = ClampInt(value, 0, 100);
-			if (_rtDistance != num)
+			int clamped = ClampInt(value, 0, 100);
+			if (_rtDistance != clamped)
 			{
-				_rtDistance = num;
+				_rtDistance = clamped;
 				RaisePropertyChanged("RTriggerDistance");
 				RaisePropertyChanged("RTriggerProcessedPercent");
 				RaisePropertyChanged("RTriggerProcessedDistanceLabel");
@@ -608,7 +608,7 @@ public partial class MainWindowViewModel : ViewModel
 		});
 		Task.Factory.StartNew(delegate
 		{
-			string[] array = ConnectionInterface.GetPortNames();
+			string[] knownPorts = ConnectionInterface.GetPortNames();
 			GlobalVar.Wup028 = UsbDevice.OpenUsbDevice(GlobalVar.Wup028Finder);
 			bool focus = false;
 			bool lastFocus = focus;
@@ -654,11 +654,11 @@ public partial class MainWindowViewModel : ViewModel
 						// A device reload happens when the port list changes or, for XInput, when
 						// the window regains focus. Auto-connect is attempted only when exactly
 						// one port is present.
-						if (!array.SequenceEqual(portNames) || (ConnectionInterface.ConnectionMethod == ConnectionMethod.XInput && !lastFocus && focus))
+						if (!knownPorts.SequenceEqual(portNames) || (ConnectionInterface.ConnectionMethod == ConnectionMethod.XInput && !lastFocus && focus))
 						{
-							array = portNames;
+							knownPorts = portNames;
 							DeviceCommunicationService.CDCDeviceReload();
-							if (array.Length == 1)
+							if (knownPorts.Length == 1)
 							{
 								if (_AppSetting.AutoConnect)
 								{
@@ -752,26 +752,26 @@ public partial class MainWindowViewModel : ViewModel
 	{
 		// The drives are listed before the bootloader starts, so an RPI-RP2 volume that already
 		// exists is not taken for the newly mounted one.
-		DriveInfo[] array = DriveInfo.GetDrives();
+		DriveInfo[] drivesBefore = DriveInfo.GetDrives();
 		Thread.Sleep(32);
 		FireBirdConfigs.StartBootloader();
 		Thread.Sleep(100);
-		bool flag = false;
+		bool found = false;
 		string rootDirectory = "";
 		// Polls up to 20 times at 200 ms, about 4 s in all. If no new RPI-RP2 drive appears, the
 		// method returns without writing anything.
 		for (int j = 0; j < 20; j++)
 		{
-			DriveInfo[] array2 = DriveInfo.GetDrives();
-			foreach (DriveInfo driveInfo in array2)
+			DriveInfo[] currentDrives = DriveInfo.GetDrives();
+			foreach (DriveInfo driveInfo in currentDrives)
 			{
 				// Reading VolumeLabel throws on drives that are not ready. Such drives are
 				// skipped, and the scan goes on, so the last matching drive in the list wins.
 				try
 				{
-					if (driveInfo.VolumeLabel == "RPI-RP2" && !array.Select((DriveInfo b) => b.Name).Contains(driveInfo.Name))
+					if (driveInfo.VolumeLabel == "RPI-RP2" && !drivesBefore.Select((DriveInfo b) => b.Name).Contains(driveInfo.Name))
 					{
-						flag = true;
+						found = true;
 						rootDirectory = driveInfo.Name;
 					}
 				}
@@ -779,13 +779,13 @@ public partial class MainWindowViewModel : ViewModel
 				{
 				}
 			}
-			if (flag)
+			if (found)
 			{
 				break;
 			}
 			Thread.Sleep(200);
 		}
-		if (flag)
+		if (found)
 		{
 			// With no v3 file name the default firmware download is used. Otherwise the named v3
 			// file is written to the bootloader drive.
