@@ -19,7 +19,7 @@ namespace FireBird_Config_Tool.Services
         /// Each editing index remembers one host selection, so switching profiles restores that
         /// profile's host choice.
         /// </summary>
-        private readonly int[] _keyConfigSelectedSelection = new int[128];
+        private readonly int[] _hostSelectionByProfile = new int[128];
         /// <summary>
         /// This is a local copy of the 30 logical key slots. GetKeyMap falls back to it whenever
         /// remap data for the current profile and host is missing.
@@ -36,7 +36,7 @@ namespace FireBird_Config_Tool.Services
             {
                 // Out-of-range values are clamped rather than rejected, so -5 becomes 0 and 200
                 // becomes 127.
-                int clampedValue = Math.Max(0, Math.Min(_keyConfigSelectedSelection.Length - 1, value));
+                int clampedValue = Math.Max(0, Math.Min(_hostSelectionByProfile.Length - 1, value));
                 if (clampedValue != _keyConfigSelectedIndex)
                 {
                     _keyConfigSelectedIndex = clampedValue;
@@ -57,27 +57,27 @@ namespace FireBird_Config_Tool.Services
         {
             get
             {
-                if (KeyConfigSelectedIndex < 0 || KeyConfigSelectedIndex >= _keyConfigSelectedSelection.Length)
+                if (KeyConfigSelectedIndex < 0 || KeyConfigSelectedIndex >= _hostSelectionByProfile.Length)
                 {
                     return 0;
                 }
 
                 bool isDs4 = GlobalVar.Main?.MWVM?.IsDS4 == true;
-                int selection = _keyConfigSelectedSelection[KeyConfigSelectedIndex];
+                int selection = _hostSelectionByProfile[KeyConfigSelectedIndex];
                 // The stored choice may be out of range for the current DS4 mode. It is normalized
                 // and written back silently, without a change notification.
                 int normalized = KeyConfigurationHostOrder.ClampSelectionIndex(selection, isDs4);
 
                 if (normalized != selection)
                 {
-                    _keyConfigSelectedSelection[KeyConfigSelectedIndex] = normalized;
+                    _hostSelectionByProfile[KeyConfigSelectedIndex] = normalized;
                 }
 
                 return normalized;
             }
             set
             {
-                if (KeyConfigSelectedIndex < 0 || KeyConfigSelectedIndex >= _keyConfigSelectedSelection.Length)
+                if (KeyConfigSelectedIndex < 0 || KeyConfigSelectedIndex >= _hostSelectionByProfile.Length)
                 {
                     return;
                 }
@@ -87,9 +87,9 @@ namespace FireBird_Config_Tool.Services
 
                 // The comparison is made after normalizing, so two inputs that clamp to the same
                 // host raise nothing.
-                if (normalized != _keyConfigSelectedSelection[KeyConfigSelectedIndex])
+                if (normalized != _hostSelectionByProfile[KeyConfigSelectedIndex])
                 {
-                    _keyConfigSelectedSelection[KeyConfigSelectedIndex] = normalized;
+                    _hostSelectionByProfile[KeyConfigSelectedIndex] = normalized;
                     OnPropertyChanged(nameof(KeyConfigHostSelectedIndex));
                     UpdateKeyMapView();
                 }
@@ -275,9 +275,9 @@ namespace FireBird_Config_Tool.Services
             // This sets the backing field directly, skipping the setter's clamp and change check,
             // so the notifications below always fire. The key map buffer is left as it is.
             _keyConfigSelectedIndex = 0;
-            for (int i = 0; i < _keyConfigSelectedSelection.Length; i++)
+            for (int i = 0; i < _hostSelectionByProfile.Length; i++)
             {
-                _keyConfigSelectedSelection[i] = 0;
+                _hostSelectionByProfile[i] = 0;
             }
             OnPropertyChanged(nameof(KeyConfigSelectedIndex));
             OnPropertyChanged(nameof(KeyConfigHostSelectedIndex));
