@@ -131,19 +131,19 @@ namespace FireBird_Config_Tool.Services
 
             try
             {
-                string _latestVersion = Util.GetLatestFirmwareVersion();
-                if (string.IsNullOrEmpty(_latestVersion))
+                string latestVersion = Util.GetLatestFirmwareVersion();
+                if (string.IsNullOrEmpty(latestVersion))
                 {
                     ResetUpdateState();
                     return;
                 }
 
-                int _latestFwVersion = ParseHexVersion(_latestVersion);
+                int latestFwVersion = ParseHexVersion(latestVersion);
                 uint currentFwVersion = GlobalVar.Main?.MWVM?.FireBirdConfigs?.firmware_version ?? 0;
 
                 // The int and uint are both widened to long before comparing, so a negative parse
                 // never counts as newer.
-                if (_latestFwVersion > currentFwVersion)
+                if (latestFwVersion > currentFwVersion)
                 {
                     SetV3UpdateInfo("", "", false);
                     FwUpdateEnabled = true;
@@ -160,7 +160,7 @@ namespace FireBird_Config_Tool.Services
 
                 // Reached when the latest version is not newer. A value of 0 here means it could
                 // not be parsed.
-                if (_latestFwVersion <= 0)
+                if (latestFwVersion <= 0)
                 {
                     ResetUpdateState();
                     return;
@@ -168,11 +168,11 @@ namespace FireBird_Config_Tool.Services
 
                 // The device is current, so the V3 file is offered; its version comes from the
                 // file name.
-                string _latestV3FirmwareFileName = Util.GetLatestFirmwareV3FileName();
-                string _latestV3FirmwareVersion;
-                if (Util.TryParseFirmwareVersionFromFileName(_latestV3FirmwareFileName, out _latestV3FirmwareVersion))
+                string latestV3FirmwareFileName = Util.GetLatestFirmwareV3FileName();
+                string latestV3FirmwareVersion;
+                if (Util.TryParseFirmwareVersionFromFileName(latestV3FirmwareFileName, out latestV3FirmwareVersion))
                 {
-                    SetV3UpdateInfo(_latestV3FirmwareVersion, _latestV3FirmwareFileName, true);
+                    SetV3UpdateInfo(latestV3FirmwareVersion, latestV3FirmwareFileName, true);
                     FwUpdateEnabled = true;
                 }
                 else
