@@ -87,9 +87,9 @@ namespace FireBird_Config_Tool
             StickLBase = Add(tabPage1, new PictureBox { BorderStyle = BorderStyle.FixedSingle }, 100, 10, 160, 160);
             StickRBase = Add(tabPage1, new PictureBox { BorderStyle = BorderStyle.FixedSingle }, 470, 10, 160, 160);
             StickLPoint = Add(tabPage1, new Panel { BackColor = Color.Transparent }, 100, 10, 160, 160);
-            StickLPoint.Paint += panel1_Paint;
+            StickLPoint.Paint += StickLPoint_Paint;
             StickRPoint = Add(tabPage1, new Panel { BackColor = Color.Transparent }, 470, 10, 160, 160);
-            StickRPoint.Paint += panel1_Paint_1;
+            StickRPoint.Paint += StickRPoint_Paint;
             groupBox1 = Add(tabPage1, new GroupBox(), 6, 180, 360, 340, "Lスティック");
             numericUpDown2 = Angle(groupBox1, 0, out label2, numericUpDown2_ValueChanged);
             numericUpDown5 = Angle(groupBox1, 1, out label5, numericUpDown5_ValueChanged);

@@ -811,7 +811,7 @@ namespace FireBird_Config_Tool
         /// the value makes higher readings move the 16×16 marker left and up. Example: lsX 2048
         /// gives x 70, which puts the marker's corner at test_base_x.
         /// </summary>
-        private void panel1_Paint(object sender, PaintEventArgs e)
+        private void StickLPoint_Paint(object sender, PaintEventArgs e)
         {
             float x = lsX / (4096.0f / 140.0f);
             float y = lsY / (4096.0f / 140.0f);
@@ -821,7 +821,7 @@ namespace FireBird_Config_Tool
         /// <summary>
         /// Same drawing as the left stick, using rsX and rsY.
         /// </summary>
-        private void panel1_Paint_1(object sender, PaintEventArgs e)
+        private void StickRPoint_Paint(object sender, PaintEventArgs e)
         {
             float x = rsX / (4096.0f / 140.0f);
             float y = rsY / (4096.0f / 140.0f);

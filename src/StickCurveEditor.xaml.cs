@@ -193,9 +193,9 @@ namespace FireBird_Config_Tool
         public StickCurveEditor()
         {
             InitializeComponent();
-            this.Loaded += MainWindow_Loaded;
+            this.Loaded += OnLoaded;
         }
-        private void MainWindow_Loaded(object sender, RoutedEventArgs e)
+        private void OnLoaded(object sender, RoutedEventArgs e)
         {
             MainCanvas.Width = CanvasSize;
             MainCanvas.Height = CanvasSize;

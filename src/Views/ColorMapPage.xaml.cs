@@ -281,7 +281,7 @@ public partial class ColorMapPage
     /// One picked colour goes to all nineteen static LED slots, which share a single brush
     /// instance.
     /// </summary>
-    private void ButtonBase_OnClick(object sender, RoutedEventArgs e)
+    private void StaticApplyAll_OnClick(object sender, RoutedEventArgs e)
     {
         var colorPicker = GlobalVar.ColorDialog;
 
@@ -321,7 +321,7 @@ public partial class ColorMapPage
     /// <summary>
     /// Same pattern for the reactive slots, ending with one UpdateReactiveColor call.
     /// </summary>
-    private void ButtonBase_OnClick2(object sender, RoutedEventArgs e)
+    private void ReactiveApplyAll_OnClick(object sender, RoutedEventArgs e)
     {
         var colorPicker = GlobalVar.ColorDialog;
 

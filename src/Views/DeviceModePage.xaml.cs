@@ -48,7 +48,7 @@ public partial class DeviceModePage
     /// The four picker handlers are identical. Each turns the dialog's Windows Forms colour into a
     /// WPF brush for the clicked button, and does nothing on cancel.
     /// </summary>
-    private void ColorPickerButton_OnOnClicked(ColorPickerButton.OnClickedEventArgs e)
+    private void BodyColorPicker_OnClicked(ColorPickerButton.OnClickedEventArgs e)
     {
         var colorPicker = GlobalVar.ColorDialog;
 
@@ -57,7 +57,7 @@ public partial class DeviceModePage
         e.ColorPickerButton.CurrentColor= new SolidColorBrush(System.Windows.Media.Color.FromArgb(colorPicker.Color.A, colorPicker.Color.R, colorPicker.Color.G, colorPicker.Color.B));
     }
 
-    private void ColorPickerButton_OnOnClicked2(ColorPickerButton.OnClickedEventArgs e)
+    private void ButtonColorPicker_OnClicked(ColorPickerButton.OnClickedEventArgs e)
     {
         var colorPicker = GlobalVar.ColorDialog;
 
@@ -66,7 +66,7 @@ public partial class DeviceModePage
         e.ColorPickerButton.CurrentColor = new SolidColorBrush(System.Windows.Media.Color.FromArgb(colorPicker.Color.A, colorPicker.Color.R, colorPicker.Color.G, colorPicker.Color.B));
     }
 
-    private void ColorPickerButton3_OnOnClicked(ColorPickerButton.OnClickedEventArgs e)
+    private void GripLColorPicker_OnClicked(ColorPickerButton.OnClickedEventArgs e)
     {
         var colorPicker = GlobalVar.ColorDialog;
 
@@ -75,7 +75,7 @@ public partial class DeviceModePage
         e.ColorPickerButton.CurrentColor = new SolidColorBrush(System.Windows.Media.Color.FromArgb(colorPicker.Color.A, colorPicker.Color.R, colorPicker.Color.G, colorPicker.Color.B));
     }
 
-    private void ColorPickerButton4_OnOnClicked(ColorPickerButton.OnClickedEventArgs e)
+    private void GripRColorPicker_OnClicked(ColorPickerButton.OnClickedEventArgs e)
     {
         var colorPicker = GlobalVar.ColorDialog;
 

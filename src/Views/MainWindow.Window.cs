@@ -73,7 +73,7 @@ namespace FireBird_Config_Tool.Views
             }
         }
 
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void ReloadPorts_OnClick(object sender, RoutedEventArgs e)
         {
         }
 
@@ -85,11 +85,11 @@ namespace FireBird_Config_Tool.Views
         {
         }
 
-        private void Eee_OnClick(object sender, RoutedEventArgs e)
+        private void FwUpdateButton_OnClick(object sender, RoutedEventArgs e)
         {
         }
 
-        private void ConnectButtonコピー__C__Click(object sender, RoutedEventArgs e)
+        private void ReloadText_OnClick(object sender, RoutedEventArgs e)
         {
             // Setting -1 and then restoring the value makes a setter that reacts only to changes
             // fire again for the same language.
@@ -117,7 +117,7 @@ namespace FireBird_Config_Tool.Views
         }
 
         //設定
-        private void ButtonBase_OnClick(object sender, RoutedEventArgs e)
+        private void AppSettings_OnClick(object sender, RoutedEventArgs e)
         {
             // Text is refreshed first so the dialog opens in the current language.
             GlobalVar.Main.MWVM.TextLangRefresh();
