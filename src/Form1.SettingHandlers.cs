@@ -886,7 +886,7 @@ namespace FireBird_Config_Tool
             {
                 return;
             }
-            fireBirdConfigs.l_snapbackfix_angle_range = (float)(float)((NumericUpDown)sender).Value;
+            fireBirdConfigs.l_snapbackfix_angle_range = (float)((NumericUpDown)sender).Value;
             getStickData = false;
             Thread.Sleep(32);
             fireBirdConfigs.UpdateLsSnapBackFixAngleRange();
@@ -953,7 +953,7 @@ namespace FireBird_Config_Tool
             {
                 return;
             }
-            fireBirdConfigs.r_snapbackfix_angle_range = (float)(float)((NumericUpDown)sender).Value;
+            fireBirdConfigs.r_snapbackfix_angle_range = (float)((NumericUpDown)sender).Value;
             getStickData = false;
             Thread.Sleep(32);
             fireBirdConfigs.UpdateRsSnapBackFixAngleRange();

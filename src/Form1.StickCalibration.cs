@@ -79,12 +79,12 @@ namespace FireBird_Config_Tool
                     uint x1 = 0;
                     // Max minus Min gives the absolute difference without a negative uint in
                     // between.
-                    x1 = (uint)(Math.Max(averageX, xDatas[i]) - Math.Min(averageX, xDatas[i]));
+                    x1 = Math.Max(averageX, xDatas[i]) - Math.Min(averageX, xDatas[i]);
                     if (x1 > deviationX)
                     {
                         deviationX = x1;
                     }
-                    x1 = (uint)(Math.Max(averageY, yDatas[i]) - Math.Min(averageY, yDatas[i]));
+                    x1 = Math.Max(averageY, yDatas[i]) - Math.Min(averageY, yDatas[i]);
                     if (x1 > deviationY)
                     {
                         deviationY = x1;
@@ -403,7 +403,7 @@ namespace FireBird_Config_Tool
                 fireBirdConfigs.UpdateLsStantingDistances();
                 // The 32-sector distances are sent only when firmwareVersion is at least 263.
                 // Older firmware gets just the four diagonal values.
-                if (fireBirdConfigs.firmware_version >= (uint)263)
+                if (fireBirdConfigs.firmware_version >= 263)
                 {
                     fireBirdConfigs.UpdateLsStantingDistances2();
                 }
@@ -491,12 +491,12 @@ namespace FireBird_Config_Tool
                 for (int i = 0; i < overSamples; i++)
                 {
                     uint x1 = 0;
-                    x1 = (uint)(Math.Max(averageX, xDatas[i]) - Math.Min(averageX, xDatas[i]));
+                    x1 = Math.Max(averageX, xDatas[i]) - Math.Min(averageX, xDatas[i]);
                     if (x1 > deviationX)
                     {
                         deviationX = x1;
                     }
-                    x1 = (uint)(Math.Max(averageY, yDatas[i]) - Math.Min(averageY, yDatas[i]));
+                    x1 = Math.Max(averageY, yDatas[i]) - Math.Min(averageY, yDatas[i]);
                     if (x1 > deviationY)
                     {
                         deviationY = x1;
@@ -779,7 +779,7 @@ namespace FireBird_Config_Tool
                 fireBirdConfigs.UpdateRsStantingDistances();
                 // As for the left stick, the 32-sector distances are sent only from
                 // firmwareVersion 263 upward.
-                if (fireBirdConfigs.firmware_version >= (uint)263)
+                if (fireBirdConfigs.firmware_version >= 263)
                 {
                     fireBirdConfigs.UpdateRsStantingDistances2();
                 }
@@ -1014,7 +1014,7 @@ namespace FireBird_Config_Tool
         {
             if (!getStickData) return;
             getStickData = false;
-            fireBirdConfigs.l_angle_corrections[0] = (float)(float)((NumericUpDown)sender).Value;
+            fireBirdConfigs.l_angle_corrections[0] = (float)((NumericUpDown)sender).Value;
             System.Threading.Thread.Sleep(32);
             fireBirdConfigs.UpdateLsAngleCorrections();
             getStickData = true;
@@ -1024,7 +1024,7 @@ namespace FireBird_Config_Tool
         {
             if (!getStickData) return;
             getStickData = false;
-            fireBirdConfigs.l_angle_corrections[1] = (float)(float)((NumericUpDown)sender).Value;
+            fireBirdConfigs.l_angle_corrections[1] = (float)((NumericUpDown)sender).Value;
             System.Threading.Thread.Sleep(32);
             fireBirdConfigs.UpdateLsAngleCorrections();
             getStickData = true;
@@ -1034,7 +1034,7 @@ namespace FireBird_Config_Tool
         {
             if (!getStickData) return;
             getStickData = false;
-            fireBirdConfigs.l_angle_corrections[2] = (float)(float)((NumericUpDown)sender).Value;
+            fireBirdConfigs.l_angle_corrections[2] = (float)((NumericUpDown)sender).Value;
             System.Threading.Thread.Sleep(32);
             fireBirdConfigs.UpdateLsAngleCorrections();
             getStickData = true;
@@ -1044,7 +1044,7 @@ namespace FireBird_Config_Tool
         {
             if (!getStickData) return;
             getStickData = false;
-            fireBirdConfigs.l_angle_corrections[3] = (float)(float)((NumericUpDown)sender).Value;
+            fireBirdConfigs.l_angle_corrections[3] = (float)((NumericUpDown)sender).Value;
             System.Threading.Thread.Sleep(32);
             fireBirdConfigs.UpdateLsAngleCorrections();
             getStickData = true;
@@ -1054,7 +1054,7 @@ namespace FireBird_Config_Tool
         {
             if (!getStickData) return;
             getStickData = false;
-            fireBirdConfigs.l_angle_corrections[4] = (float)(float)((NumericUpDown)sender).Value;
+            fireBirdConfigs.l_angle_corrections[4] = (float)((NumericUpDown)sender).Value;
             System.Threading.Thread.Sleep(32);
             fireBirdConfigs.UpdateLsAngleCorrections();
             getStickData = true;
@@ -1064,7 +1064,7 @@ namespace FireBird_Config_Tool
         {
             if (!getStickData) return;
             getStickData = false;
-            fireBirdConfigs.l_angle_corrections[5] = (float)(float)((NumericUpDown)sender).Value;
+            fireBirdConfigs.l_angle_corrections[5] = (float)((NumericUpDown)sender).Value;
             System.Threading.Thread.Sleep(32);
             fireBirdConfigs.UpdateLsAngleCorrections();
             getStickData = true;
@@ -1074,7 +1074,7 @@ namespace FireBird_Config_Tool
         {
             if (!getStickData) return;
             getStickData = false;
-            fireBirdConfigs.l_angle_corrections[6] = (float)(float)((NumericUpDown)sender).Value;
+            fireBirdConfigs.l_angle_corrections[6] = (float)((NumericUpDown)sender).Value;
             System.Threading.Thread.Sleep(32);
             fireBirdConfigs.UpdateLsAngleCorrections();
             getStickData = true;
@@ -1084,7 +1084,7 @@ namespace FireBird_Config_Tool
         {
             if (!getStickData) return;
             getStickData = false;
-            fireBirdConfigs.l_angle_corrections[7] = (float)(float)((NumericUpDown)sender).Value;
+            fireBirdConfigs.l_angle_corrections[7] = (float)((NumericUpDown)sender).Value;
             System.Threading.Thread.Sleep(32);
             fireBirdConfigs.UpdateLsAngleCorrections();
             getStickData = true;
@@ -1098,7 +1098,7 @@ namespace FireBird_Config_Tool
         {
             if (!getStickData) return;
             getStickData = false;
-            fireBirdConfigs.r_angle_corrections[0] = (float)(float)((NumericUpDown)sender).Value;
+            fireBirdConfigs.r_angle_corrections[0] = (float)((NumericUpDown)sender).Value;
             System.Threading.Thread.Sleep(32);
             fireBirdConfigs.UpdateRsAngleCorrections();
             getStickData = true;
@@ -1108,7 +1108,7 @@ namespace FireBird_Config_Tool
         {
             if (!getStickData) return;
             getStickData = false;
-            fireBirdConfigs.r_angle_corrections[1] = (float)(float)((NumericUpDown)sender).Value;
+            fireBirdConfigs.r_angle_corrections[1] = (float)((NumericUpDown)sender).Value;
             System.Threading.Thread.Sleep(32);
             fireBirdConfigs.UpdateRsAngleCorrections();
             getStickData = true;
@@ -1117,7 +1117,7 @@ namespace FireBird_Config_Tool
         {
             if (!getStickData) return;
             getStickData = false;
-            fireBirdConfigs.r_angle_corrections[2] = (float)(float)((NumericUpDown)sender).Value;
+            fireBirdConfigs.r_angle_corrections[2] = (float)((NumericUpDown)sender).Value;
             System.Threading.Thread.Sleep(32);
             fireBirdConfigs.UpdateRsAngleCorrections();
             getStickData = true;
@@ -1126,7 +1126,7 @@ namespace FireBird_Config_Tool
         {
             if (!getStickData) return;
             getStickData = false;
-            fireBirdConfigs.r_angle_corrections[3] = (float)(float)((NumericUpDown)sender).Value;
+            fireBirdConfigs.r_angle_corrections[3] = (float)((NumericUpDown)sender).Value;
             System.Threading.Thread.Sleep(32);
             fireBirdConfigs.UpdateRsAngleCorrections();
             getStickData = true;
@@ -1135,7 +1135,7 @@ namespace FireBird_Config_Tool
         {
             if (!getStickData) return;
             getStickData = false;
-            fireBirdConfigs.r_angle_corrections[4] = (float)(float)((NumericUpDown)sender).Value;
+            fireBirdConfigs.r_angle_corrections[4] = (float)((NumericUpDown)sender).Value;
             System.Threading.Thread.Sleep(32);
             fireBirdConfigs.UpdateRsAngleCorrections();
             getStickData = true;
@@ -1144,7 +1144,7 @@ namespace FireBird_Config_Tool
         {
             if (!getStickData) return;
             getStickData = false;
-            fireBirdConfigs.r_angle_corrections[5] = (float)(float)((NumericUpDown)sender).Value;
+            fireBirdConfigs.r_angle_corrections[5] = (float)((NumericUpDown)sender).Value;
             System.Threading.Thread.Sleep(32);
             fireBirdConfigs.UpdateRsAngleCorrections();
             getStickData = true;
@@ -1153,7 +1153,7 @@ namespace FireBird_Config_Tool
         {
             if (!getStickData) return;
             getStickData = false;
-            fireBirdConfigs.r_angle_corrections[6] = (float)(float)((NumericUpDown)sender).Value;
+            fireBirdConfigs.r_angle_corrections[6] = (float)((NumericUpDown)sender).Value;
             System.Threading.Thread.Sleep(32);
             fireBirdConfigs.UpdateRsAngleCorrections();
             getStickData = true;
@@ -1162,7 +1162,7 @@ namespace FireBird_Config_Tool
         {
             if (!getStickData) return;
             getStickData = false;
-            fireBirdConfigs.r_angle_corrections[7] = (float)(float)((NumericUpDown)sender).Value;
+            fireBirdConfigs.r_angle_corrections[7] = (float)((NumericUpDown)sender).Value;
             System.Threading.Thread.Sleep(32);
             fireBirdConfigs.UpdateRsAngleCorrections();
             getStickData = true;

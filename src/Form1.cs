@@ -286,12 +286,12 @@ namespace FireBird_Config_Tool
                 numericUpDown28.Value = fireBirdConfigs.r_snapbackfix_smoothing;
                 // usbMode is used directly as the list index; a value past the item count throws
                 // and triggers the reset path.
-                comboBox1.SelectedIndex = (int) fireBirdConfigs.usb_mode;
+                comboBox1.SelectedIndex = fireBirdConfigs.usb_mode;
                 // FromArgb throws if a component is above 255, which also ends in the reset path.
-                button5.BackColor = Color.FromArgb((int) fireBirdConfigs.switch_controller_color[0], (int) fireBirdConfigs.switch_controller_color[1], (int) fireBirdConfigs.switch_controller_color[2]);
-                button6.BackColor = Color.FromArgb((int) fireBirdConfigs.switch_button_color[0], (int) fireBirdConfigs.switch_button_color[1], (int) fireBirdConfigs.switch_button_color[2]);
-                button7.BackColor = Color.FromArgb((int) fireBirdConfigs.switch_l_grip_color[0], (int) fireBirdConfigs.switch_l_grip_color[1], (int) fireBirdConfigs.switch_l_grip_color[2]);
-                button8.BackColor = Color.FromArgb((int) fireBirdConfigs.switch_r_grip_color[0], (int) fireBirdConfigs.switch_r_grip_color[1], (int) fireBirdConfigs.switch_r_grip_color[2]);
+                button5.BackColor = Color.FromArgb(fireBirdConfigs.switch_controller_color[0], fireBirdConfigs.switch_controller_color[1], fireBirdConfigs.switch_controller_color[2]);
+                button6.BackColor = Color.FromArgb(fireBirdConfigs.switch_button_color[0], fireBirdConfigs.switch_button_color[1], fireBirdConfigs.switch_button_color[2]);
+                button7.BackColor = Color.FromArgb(fireBirdConfigs.switch_l_grip_color[0], fireBirdConfigs.switch_l_grip_color[1], fireBirdConfigs.switch_l_grip_color[2]);
+                button8.BackColor = Color.FromArgb(fireBirdConfigs.switch_r_grip_color[0], fireBirdConfigs.switch_r_grip_color[1], fireBirdConfigs.switch_r_grip_color[2]);
                 Console.WriteLine(fireBirdConfigs.led_color[4]);
                 button11.BackColor = GetColorFromGRB(fireBirdConfigs.led_color[0]);
                 button12.BackColor = GetColorFromGRB(fireBirdConfigs.led_color[0]);
@@ -329,7 +329,7 @@ namespace FireBird_Config_Tool
                 groupBox4.Enabled = fireBirdConfigs.firmware_version >= 0x0105;
                 if (fireBirdConfigs.firmware_version >= 0x0105)
                 {
-                    comboBox20.SelectedIndex = (int) fireBirdConfigs.rumble_mode;
+                    comboBox20.SelectedIndex = fireBirdConfigs.rumble_mode;
                 }
                 else
                 {
@@ -341,8 +341,8 @@ namespace FireBird_Config_Tool
                 {
                     groupBox5.Visible = groupBox8.Visible = false;
                     groupBox10.Visible = groupBox11.Visible = groupBox12.Visible = true;
-                    trackBar1.Value = (int) fireBirdConfigs.l_snapbackfilter;
-                    trackBar2.Value = (int) fireBirdConfigs.r_snapbackfilter;
+                    trackBar1.Value = fireBirdConfigs.l_snapbackfilter;
+                    trackBar2.Value = fireBirdConfigs.r_snapbackfilter;
                 }
                 else
                 {
@@ -729,8 +729,8 @@ namespace FireBird_Config_Tool
                     double coordinateY = (uint) (resp[0x14] | (resp[0x15] << 8)) / (0x800 / 70.0);
                     Invoke(new System.Action(() =>
                     {
-                        StickLPoint.Left = (int) test_base_x - ((int) coordinateX) + 70;
-                        StickLPoint.Top = (int) test_base_y - ((int) coordinateY) + 70;
+                        StickLPoint.Left = test_base_x - ((int) coordinateX) + 70;
+                        StickLPoint.Top = test_base_y - ((int) coordinateY) + 70;
                     }));
                 }
             });

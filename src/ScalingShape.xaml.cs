@@ -91,7 +91,7 @@ namespace FireBird_Config_Tool
            double offsetRadius = 80;
             for (int angleDeg = 0; angleDeg < 360; angleDeg++)
             { 
-                double angleCurrent = (double)angleDeg;
+                double angleCurrent = angleDeg;
                 double angleRad = angleCurrent * Math.PI / 180;
                 double magnitude = ApplyStickShape(FactorX, FactorY, 1, angleCurrent);
                 double normalizedVectorX = magnitude * Math.Cos(angleRad);

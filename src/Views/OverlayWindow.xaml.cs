@@ -68,7 +68,7 @@ namespace FireBird_Config_Tool.Views
             var att = 2; // DWMWA_NCRENDERING_POLICY
             // att serves as both the attribute id and its value. The size is the 4 bytes of an
             // int.
-            DwmSetWindowAttribute(hWnd, (int)(att), ref att, Marshal.SizeOf(typeof(int)));
+            DwmSetWindowAttribute(hWnd, att, ref att, Marshal.SizeOf(typeof(int)));
         }
     }
 }
