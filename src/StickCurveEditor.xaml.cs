@@ -158,9 +158,8 @@ namespace FireBird_Config_Tool
             lgBrush.GradientStops.Add(new GradientStop(Colors.Green, Math.Min(1.0, fraction)));
             if (grayBrush != null)
             {
-                var gray = grayBrush;
-                lgBrush.GradientStops.Add(new GradientStop(gray.Color, Math.Min(1.0, fraction)));
-                lgBrush.GradientStops.Add(new GradientStop(gray.Color, 1.0));
+                lgBrush.GradientStops.Add(new GradientStop(grayBrush.Color, Math.Min(1.0, fraction)));
+                lgBrush.GradientStops.Add(new GradientStop(grayBrush.Color, 1.0));
             }
             else
             {
