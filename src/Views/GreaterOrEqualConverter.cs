@@ -16,17 +16,17 @@ namespace FireBird_Config_Tool.Views
         /// </summary>
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            int fwt = 6;
+            int threshold = 6;
             // A missing or non-numeric parameter keeps the default 6; "8" raises the bar to 8.
-            if (parameter != null && int.TryParse(parameter.ToString(), out int pv))
+            if (parameter != null && int.TryParse(parameter.ToString(), out int parsedThreshold))
             {
-                fwt = pv;
+                threshold = parsedThreshold;
             }
 
             // Null, boxed long or string values fall through to false.
-            if (value is int gv)
+            if (value is int intValue)
             {
-                return gv >= fwt;
+                return intValue >= threshold;
             }
 
             return false;
