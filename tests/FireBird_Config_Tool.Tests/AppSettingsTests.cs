@@ -5,7 +5,7 @@ using Xunit;
 
 namespace FireBird_Config_Tool.Tests
 {
-    // J21: the menus and AppSettingWindow reach the app settings through the view model's
+    // The menus and AppSettingWindow reach the app settings through the view model's
     // ApplicationSettingsService, which keeps them in ./Setting/AppSetting.json.
     public class AppSettingsTests : IDisposable
     {

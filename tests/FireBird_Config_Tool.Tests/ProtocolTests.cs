@@ -3,7 +3,7 @@ using Xunit;
 
 namespace FireBird_Config_Tool.Tests
 {
-    // ConnectionInterface's CDC framing and the reads the jobs rest on.
+    // ConnectionInterface's CDC framing and its reads with selectors and typed payloads.
     public class ProtocolTests : StandInTest
     {
         [Fact]

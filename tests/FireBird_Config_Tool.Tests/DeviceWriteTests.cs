@@ -4,9 +4,10 @@ using Xunit;
 
 namespace FireBird_Config_Tool.Tests
 {
-    // One test a device job: the fields the view model or service sets, the FireBirdConfigs
-    // Update it calls, and what the controller stand-in stored; then the firmware branches.
-    public class DeviceJobTests : StandInTest
+    // One test a group of settings or a command the program writes: the fields the view model or
+    // service sets, the FireBirdConfigs Update it calls, and what the controller stand-in stored;
+    // then the firmware branches.
+    public class DeviceWriteTests : StandInTest
     {
         [Fact]
         public void LedColoursAndEffects()
