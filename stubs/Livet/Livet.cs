@@ -18,17 +18,8 @@ namespace Livet
         }
     }
 
-    public class ViewModel : NotificationObject, IDisposable
+    public class ViewModel : NotificationObject
     {
-        public void Dispose()
-        {
-            Dispose(true);
-            GC.SuppressFinalize(this);
-        }
-
-        protected virtual void Dispose(bool disposing)
-        {
-        }
     }
 
     public static class DispatcherHelper

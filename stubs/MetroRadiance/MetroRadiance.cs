@@ -11,21 +11,17 @@ namespace MetroRadiance.UI
 {
     public sealed class Theme
     {
-        public static readonly Theme Dark = new Theme("Dark", Colors.White, Color.FromRgb(0x2D, 0x2D, 0x30));
-        public static readonly Theme Light = new Theme("Light", Colors.Black, Colors.White);
+        public static readonly Theme Dark = new Theme(Colors.White, Color.FromRgb(0x2D, 0x2D, 0x30));
+        public static readonly Theme Light = new Theme(Colors.Black, Colors.White);
 
-        private Theme(string name, Color foreground, Color background)
+        private Theme(Color foreground, Color background)
         {
-            Name = name;
             Foreground = foreground;
             Background = background;
         }
 
-        internal string Name { get; }
         internal Color Foreground { get; }
         internal Color Background { get; }
-
-        public override string ToString() => Name;
     }
 
     public sealed class Accent : IEquatable<Accent>
@@ -45,7 +41,6 @@ namespace MetroRadiance.UI
         public bool Equals(Accent other) => other != null && Color == other.Color;
         public override bool Equals(object obj) => Equals(obj as Accent);
         public override int GetHashCode() => Color.GetHashCode();
-        public override string ToString() => Color?.ToString() ?? "(none)";
     }
 
     public sealed class ThemeService : INotifyPropertyChanged
