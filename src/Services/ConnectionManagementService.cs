@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Linq;
 using ControlzEx.Theming;
 using System.ComponentModel;
-using System.Diagnostics;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Media;
